@@ -13,6 +13,14 @@ namespace IXVEVO.Common.Utils
         Warning,
         Message,
         MustWrite,
-        All
+        All,
+        // Names the proxy library logs with, each taking the value of one above.
+        ERROR = Error,
+        WarningSevere = Warning,
+        INFORM = Message,
+        Information = Message,
+        ALL = All,
+        DEBUG = All,
+        Verbose = All
     }
 }

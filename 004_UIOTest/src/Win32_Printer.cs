@@ -11,6 +11,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Management;
 using System.Reflection;
+using IXVEVO.Common.Utils;
 
 namespace UIOTest
 {

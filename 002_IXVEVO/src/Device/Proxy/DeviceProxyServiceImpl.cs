@@ -33,7 +33,6 @@ using System.IdentityModel.Selectors;
 using IXVEVO.Devices;
 using IXVEVO.Web.Services;
 using IXVEVO.HPLM;
-using IXVEVO.HPDevice.UnifiedIO;
 using System.Timers;
 
 

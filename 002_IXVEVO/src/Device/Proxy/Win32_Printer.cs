@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Text;
+using IXVEVO.Common.Utils;
 
 namespace IXVEVO.Device.Proxy
 {
