@@ -201,7 +201,9 @@ namespace IXVEVO.Device.Proxy
             Binding binding = new CustomBinding();
             // MessageVersion.None means messages have no envelope and no addressing headers, so
             // ManualAddressing must be true below or WCF would try to add them.
-            TextMessageEncodingBindingElement textEncode = new TextMessageEncodingBindingElement(MessageVersion.None, Encoding.UTF8);
+            // Mono's text encoder cannot read a body that has no envelope; the web encoder can.
+            WebMessageEncodingBindingElement textEncode = new WebMessageEncodingBindingElement(Encoding.UTF8);
+            textEncode.ContentTypeMapper = new XmlContentTypeMapper();
 
             String protocol = PathUtils.GetProtocolValue();
             if (protocol == "http")
@@ -875,8 +877,24 @@ namespace IXVEVO.Device.Proxy
                     _logger.WriteLine(endpoint.ListenUri.ToString(), EnumLogSeverity.DEBUG);
                 }
 
+                // Mono lets an address share the HTTP listener of an earlier one whose path starts
+                // its own, whatever the port, so the transfer endpoints are opened first.
+                foreach (ServiceEndpoint transferEndpoint in endpoints.Where(ep => ep.ListenUri.AbsolutePath.EndsWith("/transfer")).ToList())
+                {
+                    endpoints.Remove(transferEndpoint);
+                    endpoints.Insert(0, transferEndpoint);
+                }
                 //5 OPEN SERVICE INSTANCE -------------------------------------------------
                 _serviceHost.Open();
+                // Mono ignores AddressFilterMode.Any, so each endpoint also takes the requests for
+                // the addresses below its own.
+                foreach (System.ServiceModel.Dispatcher.ChannelDispatcher channelDispatcher in _serviceHost.ChannelDispatchers)
+                {
+                    foreach (System.ServiceModel.Dispatcher.EndpointDispatcher endpointDispatcher in channelDispatcher.Endpoints)
+                    {
+                        endpointDispatcher.AddressFilter = new System.ServiceModel.Dispatcher.MatchAllMessageFilter();
+                    }
+                }
                 Console.WriteLine("Services are hosted successfully");
 
                 _logger.WriteLine("Services are hosted successfully", EnumLogSeverity.INFORM);

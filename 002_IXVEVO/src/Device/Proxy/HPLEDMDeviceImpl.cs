@@ -29,6 +29,8 @@ namespace IXVEVO.Device.Proxy
 
             if (httpRequest!=null)
             {
+                // Mono sets Via to the endpoint's own address; the request's URL is in To.
+                message.Properties.Via = message.Headers.To;
                 string authData = httpRequest.Headers[HttpRequestHeader.Authorization];
                 if (!string.IsNullOrEmpty(authData) && authData.StartsWith("basic ", StringComparison.InvariantCultureIgnoreCase))
                 {

@@ -3,6 +3,7 @@
  */
 using System.ServiceModel;
 using System.Xml;
+using System.Xml.Serialization;
 
 namespace Web.Services.Standards
 {
@@ -11,6 +12,7 @@ namespace Web.Services.Standards
     {
         [OperationContract(Action = "http://schemas.xmlsoap.org/ws/2004/09/transfer/Get",
             ReplyAction = "http://schemas.xmlsoap.org/ws/2004/09/transfer/GetResponse")]
+        [XmlSerializerFormat]
         GetResponse Get();
     }
 
@@ -18,6 +20,7 @@ namespace Web.Services.Standards
     public class GetResponse
     {
         [MessageBodyMember]
+        [XmlAnyElement]
         public XmlElement Matadata;
     }
 }
