@@ -1,0 +1,144 @@
+/*
+ * What the tests share: a copy of the stand-ins' sample data per test, the proxy's config with
+ * some elements changed, a clean registry, and plain HTTP requests.
+ */
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.NetworkInformation;
+using System.Text;
+using System.Xml.Linq;
+using IXVEVO.Common.Utils;
+using Microsoft.Win32;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Backend.Tests
+{
+    /// <summary>
+    /// Copies the sample printer and WMI repository of stubs/ to a folder of the test's own, points
+    /// the stand-ins at it, writes the config with the given elements (null removes one) and empties
+    /// the proxy's registry keys; Dispose puts the shipped config back.
+    /// </summary>
+    public class TestEnv : IDisposable
+    {
+        public const string SampleGuid = "434e3132-3334-3536-3738-00112233aabb";
+        public static readonly string Root = Path.GetFullPath(Path.Combine(PathUtils.GetInstallDirectory(), "..", ".."));
+        public static readonly string ConfigFile = Path.Combine(PathUtils.GetInstallDirectory(), "ProxyServiceConfig.xml");
+        public readonly string Folder = Path.Combine(Path.GetTempPath(), "backend-tests-" + Guid.NewGuid().ToString("N"));
+
+        public TestEnv(params string[] elementsAndValues)
+        {
+            Directory.CreateDirectory(Folder);
+            CopyFolder(Path.Combine(Root, "stubs", "UnifiedIODotNET", "devices"), Devices);
+            File.Copy(Path.Combine(Root, "stubs", "System.Management", "repository.xml"), Repository);
+            Environment.SetEnvironmentVariable("UIO_DEVICES", Devices);
+            Environment.SetEnvironmentVariable("WMI_REPOSITORY", Repository);
+            WriteConfig(elementsAndValues);
+            Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\MellaDor", false);
+            Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Wow6432Node\MellaDor", false);
+        }
+
+        public string Devices { get { return Path.Combine(Folder, "devices"); } }
+        public string Printer { get { return Path.Combine(Devices, "USB001"); } }
+        public string Repository { get { return Path.Combine(Folder, "repository.xml"); } }
+
+        public static void WriteConfig(params string[] elementsAndValues)
+        {
+            XDocument config = XDocument.Load(Path.Combine(Root, "002_IXVEVO", "ProxyServiceConfig.xml"));
+            for (int i = 0; i < elementsAndValues.Length; i += 2)
+            {
+                XElement element = config.Root.Element(elementsAndValues[i]);
+                if (elementsAndValues[i + 1] == null)
+                    element.Remove();
+                else
+                    element.Value = elementsAndValues[i + 1];
+            }
+            config.Save(ConfigFile);
+        }
+
+        public static string ConfigValue(string element)
+        {
+            return (string)XDocument.Load(ConfigFile).Root.Element(element);
+        }
+
+        /// <summary>
+        /// Replaces the repository's instances with those of the given classes and properties.
+        /// </summary>
+        public void WriteRepository(params XElement[] instances)
+        {
+            new XDocument(new XElement("Repository", instances)).Save(Repository);
+        }
+
+        public static XElement Instance(string className, params object[] namesTypesValues)
+        {
+            var instance = new XElement("Instance", new XAttribute("Class", className));
+            for (int i = 0; i < namesTypesValues.Length; i += 3)
+                instance.Add(new XElement("Property", new XAttribute("Name", namesTypesValues[i]),
+                    new XAttribute("Type", namesTypesValues[i + 1]), namesTypesValues[i + 2]));
+            return instance;
+        }
+
+        public void Dispose()
+        {
+            WriteConfig();
+            Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\MellaDor", false);
+            Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Wow6432Node\MellaDor", false);
+            try { Directory.Delete(Folder, true); } catch (IOException) { }
+        }
+
+        static void CopyFolder(string from, string to)
+        {
+            foreach (string dir in Directory.GetDirectories(from, "*", SearchOption.AllDirectories))
+                Directory.CreateDirectory(dir.Replace(from, to));
+            Directory.CreateDirectory(to);
+            foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(file.Replace(from, to)));
+                File.Copy(file, file.Replace(from, to));
+            }
+        }
+
+        /// <summary>
+        /// Sends one request and returns its status code and body.
+        /// </summary>
+        public static Tuple<int, string> Send(string method, string url, string body = null, string contentType = "text/xml", string user = null, string password = null)
+        {
+            var request = (HttpWebRequest)WebRequest.Create(url);
+            request.Method = method;
+            request.Timeout = 15000;
+            request.Proxy = null;
+            if (user != null)
+                request.Headers[HttpRequestHeader.Authorization] = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(user + ":" + password));
+            if (body != null)
+            {
+                request.ContentType = contentType;
+                byte[] bytes = Encoding.UTF8.GetBytes(body);
+                using (Stream s = request.GetRequestStream())
+                    s.Write(bytes, 0, bytes.Length);
+            }
+            HttpWebResponse response;
+            try
+            {
+                response = (HttpWebResponse)request.GetResponse();
+            }
+            catch (WebException ex) when (ex.Response != null)
+            {
+                response = (HttpWebResponse)ex.Response;
+            }
+            using (response)
+            using (var reader = new StreamReader(response.GetResponseStream()))
+                return Tuple.Create((int)response.StatusCode, reader.ReadToEnd());
+        }
+
+        /// <summary>
+        /// True while something listens on the TCP port.
+        /// </summary>
+        public static bool Listening(int port)
+        {
+            return IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpListeners().Any(ep => ep.Port == port);
+        }
+    }
+}
