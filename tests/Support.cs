@@ -134,11 +134,65 @@ namespace Backend.Tests
         }
 
         /// <summary>
+        /// Whether the condition comes true within the given seconds.
+        /// </summary>
+        public static bool Eventually(Func<bool> condition, int seconds = 10)
+        {
+            DateTime end = DateTime.Now.AddSeconds(seconds);
+            while (!condition())
+            {
+                if (DateTime.Now > end)
+                    return false;
+                System.Threading.Thread.Sleep(100);
+            }
+            return true;
+        }
+
+        /// <summary>
         /// True while something listens on the TCP port.
         /// </summary>
         public static bool Listening(int port)
         {
             return IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpListeners().Any(ep => ep.Port == port);
+        }
+    }
+}
+
+namespace Backend.Tests
+{
+    /// <summary>
+    /// A proxy started as the console program starts it, with its console output kept; Dispose
+    /// stops it as the program does and lets go of what the process keeps for it.
+    /// </summary>
+    public class RunningProxy : IDisposable
+    {
+        public readonly IXVEVO.Device.Proxy.DeviceProxyServiceImpl Proxy = new IXVEVO.Device.Proxy.DeviceProxyServiceImpl();
+        readonly StringWriter _output = new StringWriter();
+        readonly TextWriter _console = Console.Out;
+
+        public RunningProxy()
+        {
+            Console.SetOut(TextWriter.Synchronized(_output));
+            Proxy.StartProxy();
+        }
+
+        public string Output { get { return _output.ToString(); } }
+
+        public int Port { get { return int.Parse(PathUtils.GetExpandedPath("$PORT$")); } }
+
+        public string BaseAddress { get { return "http://" + PathUtils.GetHostIPV4AddressAsString() + ":" + Port; } }
+
+        public string TransferAddress(string guid)
+        {
+            return System.Text.RegularExpressions.Regex.Match(Output, @"Endpoint is (http://\S+/" + guid + "/transfer)").Groups[1].Value;
+        }
+
+        public void Dispose()
+        {
+            Proxy.StopProxy();
+            NetworkChange.NetworkAddressChanged -= Proxy.OnEventNetworkAddressChanged;
+            IXVEVO.Web.Services.DeviceManager.Instance.RemoveDevice(TestEnv.SampleGuid);
+            Console.SetOut(_console);
         }
     }
 }

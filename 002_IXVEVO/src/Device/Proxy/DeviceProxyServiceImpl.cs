@@ -201,9 +201,8 @@ namespace IXVEVO.Device.Proxy
             Binding binding = new CustomBinding();
             // MessageVersion.None means messages have no envelope and no addressing headers, so
             // ManualAddressing must be true below or WCF would try to add them.
-            // Mono's text encoder cannot read a body that has no envelope; the web encoder can.
-            WebMessageEncodingBindingElement textEncode = new WebMessageEncodingBindingElement(Encoding.UTF8);
-            textEncode.ContentTypeMapper = new XmlContentTypeMapper();
+            // Mono's text encoder cannot read a body that has no envelope.
+            MessageEncodingBindingElement textEncode = new PoxMessageEncodingBindingElement();
 
             String protocol = PathUtils.GetProtocolValue();
             if (protocol == "http")
