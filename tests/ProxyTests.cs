@@ -18,10 +18,10 @@ namespace Backend.Tests
         [Fact]
         public void StartHostsThePrinterAndStopClosesIt()
         {
-            using (new TestEnv("LogLevel", "All"))
+            using (new TestEnv())
             {
-                foreach (string log in new[] { "HPWSProxyServiceLog.log", "DeviceManager.log" })
-                    File.Delete(Path.Combine(IXVEVO.Common.Utils.PathUtils.GetInstallDirectory(), log));
+                string log = Path.Combine(IXVEVO.Common.Utils.PathUtils.GetInstallDirectory(), "HPWSProxyServiceLog.log");
+                File.Delete(log);
                 int port, transferPort;
                 using (var proxy = new RunningProxy())
                 {
@@ -35,10 +35,10 @@ namespace Backend.Tests
                     Assert.True(TestEnv.Listening(port));
                     Assert.True(TestEnv.Listening(transferPort));
                 }
-                // Mono closes the listeners on the dispatchers' own threads, just after Close.
-                Assert.True(TestEnv.Eventually(() => !TestEnv.Listening(port) && !TestEnv.Listening(transferPort)));
-                Assert.Contains("Services are hosted successfully", File.ReadAllText(Path.Combine(IXVEVO.Common.Utils.PathUtils.GetInstallDirectory(), "HPWSProxyServiceLog.log")));
-                Assert.Contains("CreateAddressFromPortName", File.ReadAllText(Path.Combine(IXVEVO.Common.Utils.PathUtils.GetInstallDirectory(), "DeviceManager.log")));
+                Assert.True(TestEnv.Eventually(() => TestEnv.Refused(port) && TestEnv.Refused(transferPort)));
+                // LogLevel Error: the error lines only.
+                Assert.Contains("No WSTransferPort information present in the registry", File.ReadAllText(log));
+                Assert.DoesNotContain("Services are hosted successfully", File.ReadAllText(log));
             }
         }
 

@@ -149,6 +149,22 @@ namespace Backend.Tests
         }
 
         /// <summary>
+        /// True when a connection to the port on this host is refused.
+        /// </summary>
+        public static bool Refused(int port)
+        {
+            try
+            {
+                using (new System.Net.Sockets.TcpClient(PathUtils.GetHostIPV4AddressAsString(), port))
+                    return false;
+            }
+            catch (System.Net.Sockets.SocketException)
+            {
+                return true;
+            }
+        }
+
+        /// <summary>
         /// True while something listens on the TCP port.
         /// </summary>
         public static bool Listening(int port)
