@@ -12,7 +12,7 @@ unshare -n sh -c '
   ip link set lo up && ip link set lo multicast on && ip route add 224.0.0.0/4 dev lo
   cd tests/bin
   status=0
-  MONO_IOMAP=all MONO_REGISTRY_PATH='"$REGISTRY"' xvfb-run -a mono '"$XUNIT"' Backend.Tests.dll -noshadow -noappdomain -nonamespace Backend.Tests.UIOTool "$@" | tee ../proxy.out || status=1
+  MONO_IOMAP=all MONO_REGISTRY_PATH='"$REGISTRY"' XDG_CONFIG_HOME='"$REGISTRY"' xvfb-run -a mono '"$XUNIT"' Backend.Tests.dll -noshadow -noappdomain -nonamespace Backend.Tests.UIOTool "$@" | tee ../proxy.out || status=1
   MONO_REGISTRY_PATH='"$REGISTRY"' xvfb-run -a mono '"$XUNIT"' Backend.Tests.dll -noshadow -noappdomain -namespace Backend.Tests.UIOTool "$@" | tee ../tool.out || status=1
   cat ../proxy.out ../tool.out | sed -n "s/.*Total: \([0-9]*\), Errors: \([0-9]*\), Failed: \([0-9]*\), Skipped: \([0-9]*\).*/\1 \2 \3 \4/p" |
     awk "{t+=\$1; f+=\$2+\$3; s+=\$4} END {printf \"%d passed, %d failed, %d skipped\n\", t-f-s, f, s; exit (f > 0 || t == 0)}" || status=1
