@@ -32,8 +32,8 @@ namespace Backend.Tests
         public void NewHostAddressRestartsTheProxyOnIt()
         {
             using (new TestEnv())
-            using (var proxy = new RunningProxy())
             {
+                var proxy = new RunningProxy();
                 StandInTests.Run("ip link add testaddr0 type veth peer name testaddr1");
                 try
                 {

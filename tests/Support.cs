@@ -95,10 +95,7 @@ namespace Backend.Tests
                 Directory.CreateDirectory(dir.Replace(from, to));
             Directory.CreateDirectory(to);
             foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
-            {
-                Directory.CreateDirectory(Path.GetDirectoryName(file.Replace(from, to)));
                 File.Copy(file, file.Replace(from, to));
-            }
         }
 
         /// <summary>
