@@ -38,8 +38,10 @@ namespace Backend.Tests
                 try
                 {
                     StandInTests.Run("ip addr add 10.88.0.1/24 dev testaddr0 && ip link set testaddr0 up");
-                    Assert.True(TestEnv.Eventually(() => proxy.Output.Contains("Hosting endpoint at http://10.88.0.1:"), 30));
-                    Assert.Equal(200, TestEnv.Send("GET", proxy.BaseAddress + "/" + TestEnv.SampleGuid + "/DevMgmt/DiscoveryTree.xml").Item1);
+                    // The address comes from the output: the restart rewrites the config while it runs.
+                    var restarted = new System.Text.RegularExpressions.Regex(@"Hosting endpoint at (http://10\.88\.0\.1:\d+)/[\s\S]*Services are hosted successfully");
+                    Assert.True(TestEnv.Eventually(() => restarted.IsMatch(proxy.Output), 30));
+                    Assert.Equal(200, TestEnv.Send("GET", restarted.Match(proxy.Output).Groups[1].Value + "/" + TestEnv.SampleGuid + "/DevMgmt/DiscoveryTree.xml").Item1);
                 }
                 finally
                 {

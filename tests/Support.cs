@@ -107,6 +107,8 @@ namespace Backend.Tests
             request.Method = method;
             request.Timeout = 15000;
             request.Proxy = null;
+            // Mono may reuse a kept-alive connection that an earlier test's proxy has closed.
+            request.KeepAlive = false;
             if (user != null)
                 request.Headers[HttpRequestHeader.Authorization] = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(user + ":" + password));
             if (body != null)
@@ -146,13 +148,13 @@ namespace Backend.Tests
         }
 
         /// <summary>
-        /// True when a connection to the port on this host is refused.
+        /// True when a connection to the port on the host, or on this host, is refused.
         /// </summary>
-        public static bool Refused(int port)
+        public static bool Refused(int port, string host = null)
         {
             try
             {
-                using (new System.Net.Sockets.TcpClient(PathUtils.GetHostIPV4AddressAsString(), port))
+                using (new System.Net.Sockets.TcpClient(host ?? PathUtils.GetHostIPV4AddressAsString(), port))
                     return false;
             }
             catch (System.Net.Sockets.SocketException)
@@ -180,13 +182,33 @@ namespace Backend.Tests
     public class RunningProxy : IDisposable
     {
         public readonly IXVEVO.Device.Proxy.DeviceProxyServiceImpl Proxy = new IXVEVO.Device.Proxy.DeviceProxyServiceImpl();
-        readonly StringWriter _output = new StringWriter();
         readonly TextWriter _console = Console.Out;
+        readonly Tee _output;
 
         public RunningProxy()
         {
-            Console.SetOut(TextWriter.Synchronized(_output));
+            _output = new Tee(_console);
+            Console.SetOut(_output);
             Proxy.StartProxy();
+        }
+
+        /// <summary>
+        /// Keeps what is written and hands it on to the console it replaces, so that the lines
+        /// the runner writes while a proxy runs, failures included, are not lost.
+        /// </summary>
+        class Tee : StringWriter
+        {
+            readonly TextWriter _console;
+
+            public Tee(TextWriter console) { _console = console; }
+
+            public override void Write(char value) { lock (this) { base.Write(value); _console.Write(value); } }
+
+            public override void Write(string value) { lock (this) { base.Write(value); _console.Write(value); } }
+
+            public override void Write(char[] buffer, int index, int count) { lock (this) { base.Write(buffer, index, count); _console.Write(buffer, index, count); } }
+
+            public override string ToString() { lock (this) return base.ToString(); }
         }
 
         public string Output { get { return _output.ToString(); } }
@@ -202,10 +224,70 @@ namespace Backend.Tests
 
         public void Dispose()
         {
-            Proxy.StopProxy();
-            NetworkChange.NetworkAddressChanged -= Proxy.OnEventNetworkAddressChanged;
-            IXVEVO.Web.Services.DeviceManager.Instance.RemoveDevice(TestEnv.SampleGuid);
-            Console.SetOut(_console);
+            try
+            {
+                Proxy.StopProxy();
+                // Mono closes its netlink socket when the last NetworkAddressChanged handler goes,
+                // with a receive still pending on the descriptor that then takes the data of the
+                // next socket given that number; a file kept open on it keeps the number taken.
+                int netlink = NetlinkDescriptor();
+                NetworkChange.NetworkAddressChanged -= Proxy.OnEventNetworkAddressChanged;
+                HoldDescriptor(netlink);
+                IXVEVO.Web.Services.DeviceManager.Instance.RemoveDevice(TestEnv.SampleGuid);
+                // The probe socket is static: the stopped proxy's last receive ends on a pool
+                // thread and starts another on whatever socket is open then, so the next test's
+                // proxy waits until the pool has passed that callback.
+                var receive = (IAsyncResult)typeof(IXVEVO.Device.Proxy.DeviceProxyServiceImpl).GetField("_resultBeginReceiveFrom",
+                    System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(Proxy);
+                if (receive != null && TestEnv.Eventually(() => receive.IsCompleted, 5))
+                {
+                    var reached = new System.Threading.ManualResetEvent(false);
+                    System.Threading.ThreadPool.QueueUserWorkItem(state => reached.Set());
+                    reached.WaitOne(5000);
+                    System.Threading.Thread.Sleep(200);
+                }
+                // Mono closes the HTTP listeners a moment after Close; one that is still closing
+                // when the next proxy opens the same port takes that proxy's connections with it.
+                foreach (System.Text.RegularExpressions.Match endpoint in System.Text.RegularExpressions.Regex.Matches(Output, @"Endpoint is \w+://([^/]+):(\d+)/"))
+                    TestEnv.Eventually(() => TestEnv.Refused(int.Parse(endpoint.Groups[2].Value), endpoint.Groups[1].Value));
+            }
+            finally
+            {
+                Console.SetOut(_console);
+            }
+        }
+
+        static int NetlinkDescriptor()
+        {
+            var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Instance;
+            object change = typeof(NetworkChange).GetField("networkChange", flags).GetValue(null);
+            var socket = change == null ? null : (System.Net.Sockets.Socket)change.GetType().GetField("nl_sock", flags).GetValue(change);
+            return socket == null ? -1 : socket.Handle.ToInt32();
+        }
+
+        /// <summary>
+        /// Opens /dev/null until it is given the descriptor, and leaves that file open.
+        /// </summary>
+        static void HoldDescriptor(int descriptor)
+        {
+            var others = new System.Collections.Generic.List<FileStream>();
+            while (descriptor >= 0)
+            {
+                var file = new FileStream("/dev/null", FileMode.Open, FileAccess.Read);
+                int given = file.SafeFileHandle.DangerousGetHandle().ToInt32();
+                if (given == descriptor)
+                {
+                    // Mono's handle of the closed socket still closes the number once collected,
+                    // so the file is never closed or finalized here.
+                    GC.SuppressFinalize(file);
+                    GC.SuppressFinalize(file.SafeFileHandle);
+                    break;
+                }
+                others.Add(file);
+                if (given > descriptor)
+                    break;
+            }
+            others.ForEach(file => file.Dispose());
         }
     }
 }

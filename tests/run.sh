@@ -8,7 +8,8 @@ cd "$(dirname "$0")/.."
 dotnet build Backend.sln -nologo -v q
 XUNIT=$(ls -d "${NUGET_PACKAGES:-$HOME/.nuget/packages}"/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
 REGISTRY=$(mktemp -d)
-unshare -n sh -c '
+unshare -n bash -c '
+  set -o pipefail
   ip link set lo up && ip link set lo multicast on && ip route add 224.0.0.0/4 dev lo
   cd tests/bin
   status=0
@@ -17,4 +18,4 @@ unshare -n sh -c '
   cat ../proxy.out ../tool.out | sed -n "s/.*Total: \([0-9]*\), Errors: \([0-9]*\), Failed: \([0-9]*\), Skipped: \([0-9]*\).*/\1 \2 \3 \4/p" |
     awk "{t+=\$1; f+=\$2+\$3; s+=\$4} END {printf \"%d passed, %d failed, %d skipped\n\", t-f-s, f, s; exit (f > 0 || t == 0)}" || status=1
   exit $status
-' sh "$@"
+' bash "$@"
