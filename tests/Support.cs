@@ -234,18 +234,6 @@ namespace Backend.Tests
                 NetworkChange.NetworkAddressChanged -= Proxy.OnEventNetworkAddressChanged;
                 HoldDescriptor(netlink);
                 IXVEVO.Web.Services.DeviceManager.Instance.RemoveDevice(TestEnv.SampleGuid);
-                // The probe socket is static: the stopped proxy's last receive ends on a pool
-                // thread and starts another on whatever socket is open then, so the next test's
-                // proxy waits until the pool has passed that callback.
-                var receive = (IAsyncResult)typeof(IXVEVO.Device.Proxy.DeviceProxyServiceImpl).GetField("_resultBeginReceiveFrom",
-                    System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(Proxy);
-                if (receive != null && TestEnv.Eventually(() => receive.IsCompleted, 5))
-                {
-                    var reached = new System.Threading.ManualResetEvent(false);
-                    System.Threading.ThreadPool.QueueUserWorkItem(state => reached.Set());
-                    reached.WaitOne(5000);
-                    System.Threading.Thread.Sleep(200);
-                }
                 // Mono closes the HTTP listeners a moment after Close; one that is still closing
                 // when the next proxy opens the same port takes that proxy's connections with it.
                 foreach (System.Text.RegularExpressions.Match endpoint in System.Text.RegularExpressions.Regex.Matches(Output, @"Endpoint is \w+://([^/]+):(\d+)/"))

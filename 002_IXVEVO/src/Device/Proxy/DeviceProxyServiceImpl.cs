@@ -1825,6 +1825,8 @@ namespace IXVEVO.Device.Proxy
             {
                 Console.WriteLine("OnReceiveSocket is closed");
                 _logger.WriteLine("OnReceiveSocket is closed", EnumLogSeverity.ERROR);
+                // A closed socket's receive starts no other, on the socket a restart has opened.
+                return;
             }
             catch (SocketException sktExp)
             {
@@ -1837,8 +1839,10 @@ namespace IXVEVO.Device.Proxy
                 _logger.WriteLine("Exception caught in the function OnReceiveRequest..." + exp.Message, EnumLogSeverity.ERROR);
             }
 
-            // Runs after both success and failure, so one bad datagram does not stop the listener.
-            ListenForRequest();
+            // Runs after both success and failure, so one bad datagram does not stop the listener;
+            // a late callback of a receive that a restart has replaced starts none.
+            if (this._resultBeginReceiveFrom == ar)
+                ListenForRequest();
         }
 
         /// <summary>
