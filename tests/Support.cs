@@ -226,6 +226,11 @@ namespace Backend.Tests
         {
             try
             {
+                // A restart runs on the thread of the event that asked for it and ends by starting
+                // the WMI watcher again; one stopped before that would leave the watcher running.
+                var watching = typeof(IXVEVO.Device.Proxy.DeviceProxyServiceImpl).GetField("_bWatchStarted",
+                    System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+                TestEnv.Eventually(() => (bool)watching.GetValue(Proxy), 30);
                 Proxy.StopProxy();
                 // Mono closes its netlink socket when the last NetworkAddressChanged handler goes,
                 // with a receive still pending on the descriptor that then takes the data of the

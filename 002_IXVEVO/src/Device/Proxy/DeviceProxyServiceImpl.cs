@@ -285,7 +285,7 @@ namespace IXVEVO.Device.Proxy
 
         /// <summary>
         /// Tears down everything StartProxy set up and starts it again. The order matters: host
-        /// first, then socket, subscriptions, watcher and devices, so the new start can bind the
+        /// first, then socket, watcher and devices, so the new start can bind the
         /// same ports and does not attach its handlers twice.
         /// </summary>
         private void RestartProxy()
@@ -317,8 +317,7 @@ namespace IXVEVO.Device.Proxy
                 {
                     _logger.WriteLine("Exception caught in RestartProxy() :" + ex.Message, EnumLogSeverity.ERROR);
                 }
-                //Unregister event for mac address change
-                NetworkChange.NetworkAddressChanged -= new NetworkAddressChangedEventHandler(this.OnEventNetworkAddressChanged);
+                // Mono: the address change handler stays; StartEventListners attaches it once.
 
                 //Cloase the device listening event
                 if (_bWatchStarted)
@@ -761,14 +760,12 @@ namespace IXVEVO.Device.Proxy
         }
 
         /// <summary>
-        /// Attaches the network-address and USB handlers, starts the WMI watcher, and, when the
+        /// Attaches the network-address handler (at the first start only) and the USB handler,
+        /// starts the WMI watcher, and, when the
         /// config allows, starts a 15-second timer that sends the Hello packets again.
         /// </summary>
         private void StartEventListners()
         {
-            // Set up Event Handler for MAC address change
-            NetworkChange.NetworkAddressChanged += new NetworkAddressChangedEventHandler(this.OnEventNetworkAddressChanged);
-
             // Set up Event Handler for USB device arrive and remove
             WqlEventQuery query = new WqlEventQuery();
             // __InstanceOperationEvent covers creation, deletion and modification of
@@ -782,6 +779,11 @@ namespace IXVEVO.Device.Proxy
             // change.
             if (_watch == null) 
             {
+                // Mono closes its netlink socket under a pending receive when the last address
+                // change handler goes, which brings the process down once one is attached again;
+                // so the handler is attached with the watcher, once, and stays across restarts.
+                // Set up Event Handler for MAC address change
+                NetworkChange.NetworkAddressChanged += new NetworkAddressChangedEventHandler(this.OnEventNetworkAddressChanged);
                 _watch = new ManagementEventWatcher(query);
             }
             
