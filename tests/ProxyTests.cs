@@ -18,7 +18,8 @@ namespace Backend.Tests
         [Fact]
         public void StartHostsThePrinterAndStopClosesIt()
         {
-            using (new TestEnv())
+            // With WCF's own discovery asked for, which Mono cannot serve, the host still opens.
+            using (new TestEnv("EnableCustomDiscovery", "false"))
             {
                 string log = Path.Combine(IXVEVO.Common.Utils.PathUtils.GetInstallDirectory(), "HPWSProxyServiceLog.log");
                 File.Delete(log);
@@ -34,6 +35,7 @@ namespace Backend.Tests
                     Assert.Contains("Services are hosted successfully", proxy.Output);
                     Assert.True(TestEnv.Listening(port));
                     Assert.True(TestEnv.Listening(transferPort));
+                    Assert.Equal(200, TestEnv.Send("GET", proxy.BaseAddress + "/" + Guid + "/DevMgmt/ProductConfigDyn.xml").Item1);
                 }
                 Assert.True(TestEnv.Eventually(() => TestEnv.Refused(port) && TestEnv.Refused(transferPort)));
                 // LogLevel Error: the error lines only.
@@ -57,23 +59,42 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public void RestRequestsReachThePrinter()
+        public void RestRequestsReachEachPrinter()
         {
             using (var env = new TestEnv())
+            {
+                string second = env.AddPrinter("USB002", "CN87654321", "aaaaaaaa-bbbb-cccc-dddd-000000000002");
+                using (var proxy = new RunningProxy())
+                {
+                    foreach (var printer in new[] { Tuple.Create(Guid, "CN12345678", env.Printer), Tuple.Create("aaaaaaaa-bbbb-cccc-dddd-000000000002", "CN87654321", second) })
+                    {
+                        string device = proxy.BaseAddress + "/" + printer.Item1;
+                        var get = TestEnv.Send("GET", device + "/DevMgmt/ProductConfigDyn.xml");
+                        Assert.Equal(200, get.Item1);
+                        Assert.Contains("<dd:SerialNumber>" + printer.Item2 + "</dd:SerialNumber>", get.Item2);
+                        Assert.Equal(404, TestEnv.Send("GET", device + "/DevMgmt/Missing.xml").Item1);
+
+                        Assert.Equal(200, TestEnv.Send("PUT", device + "/DevMgmt/New.xml", "<a>put</a>").Item1);
+                        Assert.Contains("<a>put</a>", File.ReadAllText(Path.Combine(printer.Item3, "DevMgmt", "New.xml")));
+                        Assert.Contains("<a>put</a>", TestEnv.Send("GET", device + "/DevMgmt/New.xml").Item2);
+                        Assert.Equal(200, TestEnv.Send("DELETE", device + "/DevMgmt/New.xml").Item1);
+                        Assert.False(File.Exists(Path.Combine(printer.Item3, "DevMgmt", "New.xml")));
+                        Assert.Equal(404, TestEnv.Send("DELETE", device + "/DevMgmt/New.xml").Item1);
+                    }
+                }
+            }
+        }
+
+        [Fact]
+        public void FaultingRestRequestGetsA500AndTheProxyGoesOn()
+        {
+            using (new TestEnv("SimulatedMode", "true"))
             using (var proxy = new RunningProxy())
             {
-                string device = proxy.BaseAddress + "/" + Guid;
-                var get = TestEnv.Send("GET", device + "/DevMgmt/ProductConfigDyn.xml");
-                Assert.Equal(200, get.Item1);
-                Assert.Contains("<dd:SerialNumber>CN12345678</dd:SerialNumber>", get.Item2);
-                Assert.Equal(404, TestEnv.Send("GET", device + "/DevMgmt/Missing.xml").Item1);
-
-                Assert.Equal(200, TestEnv.Send("PUT", device + "/DevMgmt/New.xml", "<a>put</a>").Item1);
-                Assert.Contains("<a>put</a>", File.ReadAllText(Path.Combine(env.Printer, "DevMgmt", "New.xml")));
-                Assert.Contains("<a>put</a>", TestEnv.Send("GET", device + "/DevMgmt/New.xml").Item2);
-                Assert.Equal(200, TestEnv.Send("DELETE", device + "/DevMgmt/New.xml").Item1);
-                Assert.False(File.Exists(Path.Combine(env.Printer, "DevMgmt", "New.xml")));
-                Assert.Equal(404, TestEnv.Send("DELETE", device + "/DevMgmt/New.xml").Item1);
+                // The fake devices have no DeviceInfo, so their requests fault.
+                Assert.Equal(500, TestEnv.Send("GET", proxy.BaseAddress + "/GUID_USBOO0/DevMgmt/ProductConfigDyn.xml").Item1);
+                Assert.Equal(500, TestEnv.Send("GET", proxy.BaseAddress + "/GUID_USBOO1/DevMgmt/ProductConfigDyn.xml").Item1);
+                Assert.Equal(200, TestEnv.Send("GET", proxy.BaseAddress + "/").Item1);
             }
         }
 

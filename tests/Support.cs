@@ -72,6 +72,24 @@ namespace Backend.Tests
             new XDocument(new XElement("Repository", instances)).Save(Repository);
         }
 
+        /// <summary>
+        /// Adds a copy of the sample printer on the given port, with its own serial number and
+        /// UUID, and a copy of its Win32_Printer instance.
+        /// </summary>
+        public string AddPrinter(string port, string serial, string uuid)
+        {
+            string folder = Path.Combine(Devices, port);
+            CopyFolder(Printer, folder);
+            string config = Path.Combine(folder, "DevMgmt", "ProductConfigDyn.xml");
+            File.WriteAllText(config, File.ReadAllText(config).Replace("CN12345678", serial).Replace(SampleGuid, uuid));
+            XDocument repository = XDocument.Load(Repository);
+            var printer = new XElement(repository.Root.Elements().First(i => (string)i.Attribute("Class") == "Win32_Printer"));
+            printer.Elements().First(p => (string)p.Attribute("Name") == "PortName").Value = port;
+            repository.Root.Add(printer);
+            repository.Save(Repository);
+            return folder;
+        }
+
         public static XElement Instance(string className, params object[] namesTypesValues)
         {
             var instance = new XElement("Instance", new XAttribute("Class", className));
@@ -238,7 +256,8 @@ namespace Backend.Tests
                 int netlink = NetlinkDescriptor();
                 NetworkChange.NetworkAddressChanged -= Proxy.OnEventNetworkAddressChanged;
                 HoldDescriptor(netlink);
-                IXVEVO.Web.Services.DeviceManager.Instance.RemoveDevice(TestEnv.SampleGuid);
+                foreach (System.Text.RegularExpressions.Match hosted in System.Text.RegularExpressions.Regex.Matches(Output, @"Hosting endpoint at \S+/(\S+)"))
+                    IXVEVO.Web.Services.DeviceManager.Instance.RemoveDevice(hosted.Groups[1].Value);
                 // Mono closes the HTTP listeners a moment after Close; one that is still closing
                 // when the next proxy opens the same port takes that proxy's connections with it.
                 foreach (System.Text.RegularExpressions.Match endpoint in System.Text.RegularExpressions.Regex.Matches(Output, @"Endpoint is \w+://([^/]+):(\d+)/"))

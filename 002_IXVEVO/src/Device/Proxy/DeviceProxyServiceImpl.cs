@@ -565,7 +565,6 @@ namespace IXVEVO.Device.Proxy
                 return;
             }
             string strTransfer = String.Empty;
-            Binding poxBinding = CreatePoxBinding(true);
 
             Uri baseAddress = new Uri(this._baseAdress);
 
@@ -594,10 +593,11 @@ namespace IXVEVO.Device.Proxy
 
                     Console.WriteLine("Hosting endpoint at " + strTransfer);
 
-                    // Every REST endpoint shares the same plain-XML binding instance and the
-                    // ConsoleMessageTracing behavior.
+                    // Every REST endpoint gets the plain-XML binding and the
+                    // ConsoleMessageTracing behavior. A binding of its own for each, for Mono: it
+                    // puts endpoints that share a binding instance into one channel dispatcher.
                     ServiceEndpoint serviceEndpoint = _serviceHost.AddServiceEndpoint(typeof(IXVEVO.Devices.IRestfulService),
-                                                                    poxBinding,
+                                                                    CreatePoxBinding(true),
                                                                     strTransfer);
 
                     serviceEndpoint.Behaviors.Add(new ConsoleMessageTracing());
@@ -685,7 +685,6 @@ namespace IXVEVO.Device.Proxy
             }
 
             string strTransfer = String.Empty;
-            Binding poxBinding = CreatePoxBinding(true);
 
             Uri baseAddress = new Uri(this._baseAdress);
 
@@ -726,8 +725,10 @@ namespace IXVEVO.Device.Proxy
 
                         Console.WriteLine("Hosting endpoint at " + strTransfer);
 
+                        // A binding of its own for each REST endpoint, for Mono: it puts endpoints
+                        // that share a binding instance into one channel dispatcher.
                         ServiceEndpoint serviceEndpoint = _serviceHost.AddServiceEndpoint(typeof(IXVEVO.Devices.IRestfulService),
-                                                                        poxBinding,
+                                                                        CreatePoxBinding(true),
                                                                         strTransfer);
 
                         serviceEndpoint.Behaviors.Add(new ConsoleMessageTracing());
@@ -1586,7 +1587,9 @@ namespace IXVEVO.Device.Proxy
                 // A multicast time-to-live of 64 lets discovery messages cross up to 64 router
                 // hops.
                 udpEndpoint.TransportSettings.TimeToLive = 64;
-                this._serviceHost.AddServiceEndpoint(udpEndpoint);
+                // For Mono: AddServiceEndpoint throws for a contract the service does not
+                // implement, and the host would not open.
+                this._serviceHost.Description.Endpoints.Add(udpEndpoint);
             }
             else
             {

@@ -2,8 +2,11 @@
  * For Mono: its text encoder cannot read a request body that has no envelope, and the web encoder
  * that can is sealed, reads only application/xml bodies as XML and cannot export its WSDL. This
  * element hands on to a web encoder that reads every body as XML, and leaves the REST endpoints
- * out of the service's WSDL as the text encoder did.
+ * out of the service's WSDL as the text encoder did. The web encoder cannot write a fault with no
+ * envelope, and the exception ends the process: a fault goes out as a 500 with no body.
  */
+using System;
+using System.IO;
 using System.ServiceModel.Channels;
 using System.Text;
 
@@ -26,7 +29,7 @@ namespace IXVEVO.Device.Proxy
 
         public override MessageEncoderFactory CreateMessageEncoderFactory()
         {
-            return _webEncoding.CreateMessageEncoderFactory();
+            return new FaultWithoutBodyEncoderFactory(_webEncoding.CreateMessageEncoderFactory());
         }
 
         public override BindingElement Clone()
@@ -43,6 +46,67 @@ namespace IXVEVO.Device.Proxy
         {
             context.BindingParameters.Add(this);
             return context.BuildInnerChannelListener<TChannel>();
+        }
+
+        private class FaultWithoutBodyEncoderFactory : MessageEncoderFactory
+        {
+            private readonly MessageEncoderFactory _webFactory;
+            private readonly MessageEncoder _encoder;
+
+            public FaultWithoutBodyEncoderFactory(MessageEncoderFactory webFactory)
+            {
+                _webFactory = webFactory;
+                _encoder = new FaultWithoutBodyEncoder(webFactory.Encoder);
+            }
+
+            public override MessageEncoder Encoder { get { return _encoder; } }
+
+            public override MessageVersion MessageVersion { get { return _webFactory.MessageVersion; } }
+        }
+
+        private class FaultWithoutBodyEncoder : MessageEncoder
+        {
+            private readonly MessageEncoder _webEncoder;
+
+            public FaultWithoutBodyEncoder(MessageEncoder webEncoder)
+            {
+                _webEncoder = webEncoder;
+            }
+
+            public override string ContentType { get { return _webEncoder.ContentType; } }
+
+            public override string MediaType { get { return _webEncoder.MediaType; } }
+
+            public override MessageVersion MessageVersion { get { return _webEncoder.MessageVersion; } }
+
+            public override bool IsContentTypeSupported(string contentType)
+            {
+                return _webEncoder.IsContentTypeSupported(contentType);
+            }
+
+            public override Message ReadMessage(ArraySegment<byte> buffer, BufferManager bufferManager, string contentType)
+            {
+                return _webEncoder.ReadMessage(buffer, bufferManager, contentType);
+            }
+
+            public override Message ReadMessage(Stream stream, int maxSizeOfHeaders, string contentType)
+            {
+                return _webEncoder.ReadMessage(stream, maxSizeOfHeaders, contentType);
+            }
+
+            // Mono's HTTP channel answers a fault with status 500.
+            public override void WriteMessage(Message message, Stream stream)
+            {
+                if (!message.IsFault)
+                {
+                    _webEncoder.WriteMessage(message, stream);
+                }
+            }
+
+            public override ArraySegment<byte> WriteMessage(Message message, int maxMessageSize, BufferManager bufferManager, int messageOffset)
+            {
+                return _webEncoder.WriteMessage(message, maxMessageSize, bufferManager, messageOffset);
+            }
         }
 
         private class XmlContentTypeMapper : WebContentTypeMapper
