@@ -63,10 +63,11 @@ namespace Backend.Tests
         {
             using (var env = new TestEnv())
             {
-                string second = env.AddPrinter("USB002", "CN87654321", "aaaaaaaa-bbbb-cccc-dddd-000000000002");
+                const string secondGuid = "aaaaaaaa-bbbb-cccc-dddd-000000000002";
+                string second = env.AddPrinter("USB002", "CN87654321", secondGuid);
                 using (var proxy = new RunningProxy())
                 {
-                    foreach (var printer in new[] { Tuple.Create(Guid, "CN12345678", env.Printer), Tuple.Create("aaaaaaaa-bbbb-cccc-dddd-000000000002", "CN87654321", second) })
+                    foreach (var printer in new[] { Tuple.Create(Guid, "CN12345678", env.Printer), Tuple.Create(secondGuid, "CN87654321", second) })
                     {
                         string device = proxy.BaseAddress + "/" + printer.Item1;
                         var get = TestEnv.Send("GET", device + "/DevMgmt/ProductConfigDyn.xml");

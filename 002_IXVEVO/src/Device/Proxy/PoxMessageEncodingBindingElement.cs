@@ -50,18 +50,16 @@ namespace IXVEVO.Device.Proxy
 
         private class FaultWithoutBodyEncoderFactory : MessageEncoderFactory
         {
-            private readonly MessageEncoderFactory _webFactory;
             private readonly MessageEncoder _encoder;
 
             public FaultWithoutBodyEncoderFactory(MessageEncoderFactory webFactory)
             {
-                _webFactory = webFactory;
                 _encoder = new FaultWithoutBodyEncoder(webFactory.Encoder);
             }
 
             public override MessageEncoder Encoder { get { return _encoder; } }
 
-            public override MessageVersion MessageVersion { get { return _webFactory.MessageVersion; } }
+            public override MessageVersion MessageVersion { get { return _encoder.MessageVersion; } }
         }
 
         private class FaultWithoutBodyEncoder : MessageEncoder
