@@ -92,7 +92,7 @@ namespace Backend.Tests
                 Assert.StartsWith("http://" + PathUtils.GetHostIPV4AddressAsString() + ":", baseAddress);
                 UriTemplateMatch match = URIUtils.IsUriValid(new Uri(baseAddress + "/abc/DevMgmt/ProductConfigDyn.xml"));
                 Assert.Equal("abc", URIUtils.GetDeviceGuid(match));
-                Assert.Equal("/DevMgmt/", URIUtils.GetRequestedUri(match));
+                Assert.Equal("/DevMgmt/ProductConfigDyn.xml", URIUtils.GetRequestedUri(match));
                 Assert.Null(URIUtils.IsUriValid(new Uri(baseAddress + "/abc")));
                 Assert.Equal("abc", URIUtils.GetDeviceGuid(new Uri(baseAddress + "/abc/transfer")));
             }

@@ -18,7 +18,7 @@ namespace Backend.Tests
         static readonly XNamespace A = "http://schemas.xmlsoap.org/ws/2004/08/addressing";
         static readonly XNamespace D = "http://schemas.xmlsoap.org/ws/2005/04/discovery";
 
-        static string Probe(string messageId, string types)
+        internal static string Probe(string messageId, string types)
         {
             return "<s:Envelope xmlns:s=\"http://www.w3.org/2003/05/soap-envelope\" xmlns:a=\"" + A + "\" xmlns:d=\"" + D + "\"><s:Header>"
                 + "<a:Action>http://schemas.xmlsoap.org/ws/2005/04/discovery/Probe</a:Action><a:MessageID>" + messageId + "</a:MessageID>"
@@ -28,7 +28,7 @@ namespace Backend.Tests
         /// <summary>
         /// Sends the datagram and returns the answers that come back within the given time.
         /// </summary>
-        static XDocument[] Send(string datagram, IPAddress to, int port, int milliseconds = 2000)
+        internal static XDocument[] Send(string datagram, IPAddress to, int port, int milliseconds = 2000)
         {
             using (var client = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
             {

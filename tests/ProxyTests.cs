@@ -122,6 +122,8 @@ namespace Backend.Tests
                 Assert.Equal(401, TestEnv.Send("GET", device + "/DevMgmt/ProductConfigDyn.xml", user: "admin", password: "wrong").Item1);
                 Assert.Equal(401, TestEnv.Send("GET", device + "/DevMgmt/ProductConfigDyn.xml").Item1);
                 Assert.Equal(200, TestEnv.Send("GET", device + "/DevMgmt/ProductConfigDyn.xml", user: "admin", password: "secret").Item1);
+                // The credentials of one request do not stay for the next.
+                Assert.Equal(401, TestEnv.Send("GET", device + "/DevMgmt/ProductConfigDyn.xml").Item1);
             }
         }
 
@@ -160,6 +162,54 @@ namespace Backend.Tests
                 string model = metadata.MetadataSection[1].Item.OuterXml;
                 Assert.Contains("<wsdp:ModelNumber>CM1415fnw</wsdp:ModelNumber>", model);
                 Assert.Contains("<wsdp:ModelUrl>http://www.hp.com/support/ljcm1415series/</wsdp:ModelUrl>", model);
+            }
+        }
+
+        [Fact]
+        public void UsbPrinterListLeavesFaxPrintersOut()
+        {
+            using (var env = new TestEnv())
+            {
+                env.AddPrinter("USB002", "CN87654321", "aaaaaaaa-bbbb-cccc-dddd-000000000002");
+                string repository = File.ReadAllText(env.Repository);
+                int second = repository.LastIndexOf("Sample Printer M402dn PCL 6");
+                File.WriteAllText(env.Repository, repository.Substring(0, second) + "Sample Fax Driver" + repository.Substring(second + "Sample Printer M402dn PCL 6".Length));
+                Assert.Equal(new[] { "USB001" }, Win32_Printer.GetUSBPrinterList().Select(p => p.PortName));
+            }
+        }
+
+        [Fact]
+        public void DeviceInfoReadsTheDeviceIdAndEachNetworkLayout()
+        {
+            using (var env = new TestEnv())
+            {
+                // A default namespace on the root of the IO configuration.
+                string ioConfig = Path.Combine(env.Printer, "DevMgmt", "IOConfigDyn.xml");
+                File.WriteAllText(ioConfig, File.ReadAllText(ioConfig).Replace("<iocfgdyn2:IOConfigDyn ", "<iocfgdyn2:IOConfigDyn xmlns=\"urn:default\" "));
+                // A device ID whose MCV value ends the string.
+                string deviceId = Path.Combine(env.Printer, ".deviceid");
+                File.WriteAllText(deviceId, "MFG:Sample;MDL:Sample Printer M402dn;MCT:MF;MCL:DI;MCV:1");
+                var info = new DeviceInfo("USB001");
+                Assert.Equal("00112233AABB", info.HardwareAddress);
+                Assert.Equal("192.0.2.15", info.IPV4Address);
+                Assert.Equal("2001:db8::211:22ff:fe33:aabb", info.IPV6Address);
+                Assert.Equal("wsmct:MF;wsmcl:DI;wsmcv:1", info.MCID);
+
+                // No IO configuration: the addresses come from the network profile the manifest names.
+                File.Delete(ioConfig);
+                string io = "xmlns:io=\"http://www.hp.com/schemas/imaging/con/ledm/iomgmt/2008/11/30\" xmlns:dd=\"http://www.hp.com/schemas/imaging/con/dictionaries/1.0/\"";
+                Directory.CreateDirectory(Path.Combine(env.Printer, "IoMgmt", "Adapters", "Wired", "Profiles"));
+                File.WriteAllText(Path.Combine(env.Printer, "IoMgmt", "IoMgmtManifest.xml"), "<io:Adapters " + io + " xmlns:map=\"http://www.hp.com/schemas/imaging/con/ledm/map/2008/11/30\"><io:Adapter>"
+                    + "<io:HardwareConfig><dd:DeviceConnectivityPortType>ethernet</dd:DeviceConnectivityPortType></io:HardwareConfig>"
+                    + "<map:ResourceNode><map:ResourceLink><dd:ResourceURI>/IoMgmt/Adapters/Wired</dd:ResourceURI></map:ResourceLink></map:ResourceNode></io:Adapter></io:Adapters>");
+                File.WriteAllText(Path.Combine(env.Printer, "IoMgmt", "Adapters", "Wired", "Profiles", "Active"), "<io:Profile " + io + "><io:NetworkProfile>"
+                    + "<io:IPv4Network><dd:IPAddress>192.0.2.16</dd:IPAddress></io:IPv4Network><io:IPv6Network><dd:IPAddress>2001:db8::16</dd:IPAddress></io:IPv6Network></io:NetworkProfile></io:Profile>");
+                // A device ID without MCV.
+                File.WriteAllText(deviceId, "MFG:Sample;MDL:Sample Printer M402dn;MCT:MF;MCL:DI;");
+                info = new DeviceInfo("USB001");
+                Assert.Equal("192.0.2.16", info.IPV4Address);
+                Assert.Equal("2001:db8::16", info.IPV6Address);
+                Assert.Equal("wsmct:MF;wsmcl:DI;", info.MCID);
             }
         }
 

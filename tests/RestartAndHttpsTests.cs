@@ -42,6 +42,8 @@ namespace Backend.Tests
                     var restarted = new System.Text.RegularExpressions.Regex(@"Hosting endpoint at (http://10\.88\.0\.1:\d+)/[\s\S]*Services are hosted successfully");
                     Assert.True(TestEnv.Eventually(() => restarted.IsMatch(proxy.Output), 30));
                     Assert.Equal(200, TestEnv.Send("GET", restarted.Match(proxy.Output).Groups[1].Value + "/" + TestEnv.SampleGuid + "/DevMgmt/DiscoveryTree.xml").Item1);
+                    // The restarted listener joins the multicast group again.
+                    Assert.Single(DiscoveryTests.Send(DiscoveryTests.Probe("urn:uuid:aaaa0000-0000-0000-0000-000000000005", "hpDevice"), IPAddress.Parse("239.255.255.250"), 27893));
                 }
                 finally
                 {

@@ -100,12 +100,14 @@ namespace Backend.Tests.UIOTool
                 paths.SelectedItem = "/DevMgmt/MediaDyn.xml";
                 Assert.True(Control<Button>(form, "Set_button").Enabled);
 
-                int before = paths.Items.Count;
                 Control<RadioButton>(form, "LonepineButton").Checked = true;
-                Assert.Equal(before + 6 + 16, paths.Items.Count);
+                Assert.Equal(6 + 16, paths.Items.Count);
                 Assert.Contains("/DevMgmt/FaxConfigDyn.xml", paths.Items.Cast<string>());
+                // Another model's paths take the place of the first's.
                 Control<RadioButton>(form, "CheetahButton").Checked = true;
+                Assert.Equal(11 + 16, paths.Items.Count);
                 Assert.Contains("/DevMgmt/CallerIdList.xml", paths.Items.Cast<string>());
+                Assert.DoesNotContain("/DevMgmt/CopyConfigDyn.xml", paths.Items.Cast<string>());
 
                 Assert.False(Control<TextBox>(form, "Password_textBox").Visible);
                 Control<CheckBox>(form, "HTTPS_checkBox").Checked = true;

@@ -270,6 +270,7 @@ namespace IXVEVO.Common.Utils
                         }
                         else
                         {
+                            registryKey.Close();
                             int freePortNumber = FindFreePort();
                             return freePortNumber.ToString();
                         }
@@ -289,9 +290,14 @@ namespace IXVEVO.Common.Utils
                 {
                     // The default key exists but has no Port value; in this case the RegistryPath
                     // fallback is not consulted.
+                    registryKey.Close();
                     return FindFreePort().ToString();
                 }
-                registryKey.Close();
+                // Null when the default key is missing and the config names no RegistryPath.
+                if (registryKey != null)
+                {
+                    registryKey.Close();
+                }
             }
             return portNumber.ToString();
         }
@@ -360,11 +366,12 @@ namespace IXVEVO.Common.Utils
 
                     // Make entry in registry
                     string registryRoot = xmlDoc.SelectNodes("/ProxyServiceConfig/RegistryPath")[0].FirstChild.Value;
-                    // Records the port as the Port value of a fixed subkey under
+                    // Records the port as the Port value of the configured RegistryPath under
                     // HKEY_LOCAL_MACHINE; CreateSubKey opens the key if it already exists. Without
                     // write access there, the error is rethrown by the general catch below.
-                    RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\MellaDor\HPLedmProxyAgent");
+                    RegistryKey key = Registry.LocalMachine.CreateSubKey(registryRoot);
                     key.SetValue("Port", port.ToString());
+                    key.Close();
 
                     // Set value in AssignedPort tag
                     XmlNode tmp = xmlDoc.SelectNodes("/ProxyServiceConfig/AssignedPort")[0];
@@ -383,6 +390,7 @@ namespace IXVEVO.Common.Utils
                 // So we check exception and goto next port
                 catch (System.ServiceModel.AddressAlreadyInUseException)
                 {
+                    soc.Close();
                     continue;
                 }
                 // If port is allocated for other users then
@@ -393,6 +401,7 @@ namespace IXVEVO.Common.Utils
                     // Any other socket error code is rethrown and ends the search at this port.
                     if (exp.ErrorCode == 10048 || exp.ErrorCode == 10013)
                     {
+                        soc.Close();
                         continue;
                     }
                     else

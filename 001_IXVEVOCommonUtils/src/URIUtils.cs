@@ -60,9 +60,8 @@ namespace IXVEVO.Common.Utils
         {
             string requestedOperation = null;
             NameValueCollection boundCollection = templateMatch.BoundVariables;
-            // A variable missing from the bindings is null and concatenates as empty text rather
-            // than throwing.
-            requestedOperation = "/" + boundCollection["type"] + "/" + boundCollection["xml"];
+            // The path after the type segment is the template's wildcard part.
+            requestedOperation = "/" + boundCollection["type"] + "/" + string.Join("/", templateMatch.WildcardPathSegments);
             return requestedOperation;
         }
 

@@ -82,12 +82,12 @@ namespace UIOTest
            }
 
         /// <summary>
-        /// Appends the paths for the current printerSelected, then the common paths every model
-        /// gets. The box is never cleared here, so each call adds to what earlier calls put in.
-        /// Checking a model radio button therefore extends the list instead of replacing it.
+        /// Fills the box anew with the paths for the current printerSelected, then the common
+        /// paths every model gets, so checking a model radio button replaces the list.
         /// </summary>
         private void PopulateTreeList()
         {
+            LEDM_Tree_comboBox.Items.Clear();
             if(printerSelected=="JayBird")
             {
                 LEDM_Tree_comboBox.Items.Add(@"/IoMgmt/IoMgmtManifest.xml");
@@ -434,7 +434,7 @@ namespace UIOTest
         private void radioButton1_CheckedChanged(object sender, EventArgs e)
         {
             // CheckedChanged also fires on the button being unchecked, so switching models runs
-            // the previous model's handler as well. Each run appends to the path list, and the
+            // the previous model's handler as well. Each run fills the path list anew, and the
             // same holds for all the model handlers below.
             printerSelected = "JayBird";
             PopulateTreeList();

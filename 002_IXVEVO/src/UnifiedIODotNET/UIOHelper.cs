@@ -109,16 +109,20 @@ namespace UnifiedIODotNET
         /// <returns></returns>
         private static XmlNamespaceManager GetNameSpaceMgrFromXmlDoc(XmlDocument doc)
         {
-            // Each root attribute is registered with its local name as the prefix and its value as
-            // the URI, whether or not it is a namespace declaration. For example, xmlns:dd="…"
-            // becomes prefix dd.
+            // Each root attribute but a default namespace declaration is registered with its local
+            // name as the prefix and its value as the URI, whether or not it is a namespace
+            // declaration. For example, xmlns:dd="…" becomes prefix dd.
             XmlElement elem = doc.DocumentElement;
             XmlNamespaceManager nsMgr = new XmlNamespaceManager(doc.NameTable);
 
             XmlAttributeCollection AttributeCol = elem.Attributes;
             foreach (XmlAttribute currAttribute in AttributeCol)
             {
-                nsMgr.AddNamespace(currAttribute.LocalName, currAttribute.Value);
+                // A default namespace declaration has no prefix to register; xmlns is reserved.
+                if (currAttribute.Name != "xmlns")
+                {
+                    nsMgr.AddNamespace(currAttribute.LocalName, currAttribute.Value);
+                }
             }
 
             return (nsMgr);
@@ -148,7 +152,10 @@ namespace UnifiedIODotNET
             XmlAttributeCollection AttributeCol = elem.Attributes;
             foreach (XmlAttribute currAttribute in AttributeCol)
             {
-                nsMgr.AddNamespace(currAttribute.LocalName, currAttribute.Value);
+                if (currAttribute.Name != "xmlns")
+                {
+                    nsMgr.AddNamespace(currAttribute.LocalName, currAttribute.Value);
+                }
             }
 
             XmlNode ipNode = null;
@@ -275,7 +282,10 @@ namespace UnifiedIODotNET
             XmlAttributeCollection AttributeCol = elem.Attributes;
             foreach (XmlAttribute currAttribute in AttributeCol)
             {
-                nsMgr.AddNamespace(currAttribute.LocalName, currAttribute.Value);
+                if (currAttribute.Name != "xmlns")
+                {
+                    nsMgr.AddNamespace(currAttribute.LocalName, currAttribute.Value);
+                }
             }
 
             XmlNode ipNode = null;
@@ -325,7 +335,10 @@ namespace UnifiedIODotNET
             XmlAttributeCollection AttributeCol = elem.Attributes;
             foreach (XmlAttribute currAttribute in AttributeCol)
             {
-                nsMgr.AddNamespace(currAttribute.LocalName, currAttribute.Value);
+                if (currAttribute.Name != "xmlns")
+                {
+                    nsMgr.AddNamespace(currAttribute.LocalName, currAttribute.Value);
+                }
             }
             // This query runs outside the try block, so a document whose root does not declare io
             // throws to the caller.

@@ -172,7 +172,7 @@ namespace IXVEVO.Device.Proxy
                                 string networkURN = UIOHelper.GetNetworkURNFromManifestXML(ioMgmtManifestResourceTree);
                                 if (networkURN != string.Empty)
                                 {
-                                    setupxmlTree_1 = UIOHelper.GetXMLTreeAsString(deviceAddress, "/DevMgmt/IOConfigDyn.xml");
+                                    setupxmlTree_1 = UIOHelper.GetXMLTreeAsString(deviceAddress, networkURN);
                                 }
                             }
                         }
@@ -227,8 +227,9 @@ namespace IXVEVO.Device.Proxy
                 lengthIdx = deviceID.IndexOf("MCV:");
                 // The copy runs from "MCT:" up to seven characters past the start of "MCV:". For
                 // example, in "MCT:AB;MCL:CD;MCV:3.0;" MCV: starts at 14, so the end is 21 and the
-                // copy is "MCT:AB;MCL:CD;MCV:3.0".
-                endMCVIdx = lengthIdx + 7;
+                // copy is "MCT:AB;MCL:CD;MCV:3.0". Without "MCV:", or when the string ends
+                // sooner, the copy runs to the end of the string.
+                endMCVIdx = (lengthIdx == -1) ? deviceID.Length : Math.Min(lengthIdx + 7, deviceID.Length);
 
                 // Extract the MIC Identifier string
                 if (beginIdx != -1)

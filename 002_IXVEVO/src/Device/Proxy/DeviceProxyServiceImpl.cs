@@ -141,7 +141,7 @@ namespace IXVEVO.Device.Proxy
         private int _wjaDiscoveryPort = 27893;
         /// <summary>
         /// Set once the receive socket joins the multicast group, so ListenForRequest joins only on
-        /// its first call for this instance.
+        /// its first call for that socket; EnableCustomDiscovery clears it for each new socket.
         /// </summary>
         private bool _IsMulticastGroupJoined;
 
@@ -1611,6 +1611,8 @@ namespace IXVEVO.Device.Proxy
             // GetSocket returns null on failure; ListenForRequest then logs an exception, and no
             // probes are answered until the next restart.
             _rcvSocket = GetSocket();
+            // The socket is new at every start, so it joins the multicast group again.
+            _IsMulticastGroupJoined = false;
             ListenForRequest();
         }
 
@@ -1720,7 +1722,8 @@ namespace IXVEVO.Device.Proxy
         }
 
         /// <summary>
-        /// Joins the multicast group the first time, then starts one asynchronous receive.
+        /// Joins the multicast group the first time for this socket, then starts one asynchronous
+        /// receive.
         /// onReceiveRequest calls this again after every datagram, so one receive is always pending
         /// while the socket is open.
         /// </summary>

@@ -31,6 +31,10 @@ namespace IXVEVO.Device.Proxy
             {
                 // Mono sets Via to the endpoint's own address; the request's URL is in To.
                 message.Properties.Via = message.Headers.To;
+                // The one service instance serves every request: a request without credentials
+                // goes on to the printer without those of the request before it.
+                userName = string.Empty;
+                passWord = string.Empty;
                 string authData = httpRequest.Headers[HttpRequestHeader.Authorization];
                 if (!string.IsNullOrEmpty(authData) && authData.StartsWith("basic ", StringComparison.InvariantCultureIgnoreCase))
                 {
@@ -299,30 +303,25 @@ namespace IXVEVO.Device.Proxy
                     responseProperties.StatusCode = HttpStatusCode.RequestTimeout;
                     break;
 
-                #region [ Status codes not defined in .NET ]
+                #region [ Other status codes, handed on as the device gave them ]
                 //Failure because slow data is not supported.
                 case 402:
-                    break;
                 //Failure because not acceptable.
                 case 406:
-                    break;
                 //Failure because the proxy authentication request is required.
                 case 407:
-                    break;
                 //Failure because the precondition was not met.
                 case 412:
-                    break;
                 //Failure because the request entity is too large.
                 case 413:
-                    break;
                 //Failure because the URI is too long.
                 case 414:
-                    break;
                 //Failure because the gateway was not received and a valid response from server.
                 case 502:
-                    break;
                 //Failure because the gateway is not alive or is not responding.
                 case 504:
+                default:
+                    responseProperties.StatusCode = (HttpStatusCode)httpStatusCode;
                     break;
                 #endregion
             }

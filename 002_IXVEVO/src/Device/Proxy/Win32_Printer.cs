@@ -92,11 +92,15 @@ namespace IXVEVO.Device.Proxy
                         itemField.SetValue(tPrinter, ConvertValue(printerObject[itemField.Name], itemField.FieldType));
                         if (itemField.Name == "DriverName" && printerObject[itemField.Name].ToString().Contains("Fax"))
                         {
+                            tPrinter = null;
                             break;
                         }
 
                     }
-                    printer.Add(tPrinter);
+                    if (tPrinter != null)
+                    {
+                        printer.Add(tPrinter);
+                    }
                 }
             }
             return printer;
