@@ -1334,11 +1334,13 @@ namespace IXVEVO.Device.Proxy
                         {
                             RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Wow6432Node\MellaDor\HPLedmProxyAgent");
                             key.SetValue("Port", nValue.ToString());
+                            key.Close();
                         }
                         else if (Registry.LocalMachine.OpenSubKey(@"SOFTWARE\MellaDor\HPLedmProxyAgent") != null)
                         {
                             RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\MellaDor\HPLedmProxyAgent");
                             key.SetValue("Port", nValue.ToString());
+                            key.Close();
                         }
                         // Assumes the config has an AssignedPort element; a missing one throws
                         // here, and the generic catch below rethrows it.
@@ -1357,6 +1359,7 @@ namespace IXVEVO.Device.Proxy
                 }
                 catch (AddressAlreadyInUseException)
                 {
+                    newsock.Close();
                     continue;
                 }
                 catch (SocketException exp)
@@ -1364,7 +1367,10 @@ namespace IXVEVO.Device.Proxy
                     // 10048 is WSAEADDRINUSE and 10013 is WSAEACCES. Both mean this port cannot be
                     // used, so the search moves on; any other socket error ends it.
                     if (exp.ErrorCode == 10048 || exp.ErrorCode == 10013)        // address already in use
+                    {
+                        newsock.Close();
                         continue;
+                    }
                     throw;	// rethrow everything else
                 }
                 catch (Exception ex)
@@ -1826,6 +1832,7 @@ namespace IXVEVO.Device.Proxy
                             // multicast group.
                             socket.SendTo(byteData, tempRemoteEP);
                         }
+                        socket.Close();
                     }
                 }
             }

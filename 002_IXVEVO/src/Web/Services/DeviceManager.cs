@@ -117,11 +117,11 @@ namespace IXVEVO.Web.Services
         public DeviceInfo AddDevice(string usbID, Address clientDevice)
         {
             // The DeviceInfo constructor reads the device. If it throws, nothing is stored. On a
-            // repeated port name, Dictionary.Add throws after the new item is already in the
+            // repeated port name, Dictionary.Add throws before the new item reaches the
             // collection.
             DeviceInfo deviceInfo = new DeviceInfo(usbID, clientDevice);
-            _deviceInfoCollection.AddItem(deviceInfo);
             deviceIdToDeviceGuidMap.Add(usbID, deviceInfo.GUID);
+            _deviceInfoCollection.AddItem(deviceInfo);
             return deviceInfo;
         }
         
@@ -135,8 +135,8 @@ namespace IXVEVO.Web.Services
             // Same registration as the overload above, with DeviceInfo opening its own Address
             // from the port name.
             DeviceInfo deviceInfo = new DeviceInfo(usbID);
-            _deviceInfoCollection.AddItem(deviceInfo);
             deviceIdToDeviceGuidMap.Add(usbID, deviceInfo.GUID);
+            _deviceInfoCollection.AddItem(deviceInfo);
             return deviceInfo;
         }
 
