@@ -146,17 +146,8 @@ namespace UnifiedIODotNET
             }
             string ipAddress = string.Empty;
 
-            // Builds the same root-attribute prefix table as GetNameSpaceMgrFromXmlDoc.
-            XmlElement elem = ipv6Doc.DocumentElement;
-            XmlNamespaceManager nsMgr = new XmlNamespaceManager(ipv6Doc.NameTable);
-            XmlAttributeCollection AttributeCol = elem.Attributes;
-            foreach (XmlAttribute currAttribute in AttributeCol)
-            {
-                if (currAttribute.Name != "xmlns")
-                {
-                    nsMgr.AddNamespace(currAttribute.LocalName, currAttribute.Value);
-                }
-            }
+            // The root-attribute prefix table of GetNameSpaceMgrFromXmlDoc.
+            XmlNamespaceManager nsMgr = GetNameSpaceMgrFromXmlDoc(ipv6Doc);
 
             XmlNode ipNode = null;
 
@@ -277,16 +268,7 @@ namespace UnifiedIODotNET
 
             string ipAddress = string.Empty;
 
-            XmlElement elem = ipv4Doc.DocumentElement;
-            XmlNamespaceManager nsMgr = new XmlNamespaceManager(ipv4Doc.NameTable);
-            XmlAttributeCollection AttributeCol = elem.Attributes;
-            foreach (XmlAttribute currAttribute in AttributeCol)
-            {
-                if (currAttribute.Name != "xmlns")
-                {
-                    nsMgr.AddNamespace(currAttribute.LocalName, currAttribute.Value);
-                }
-            }
+            XmlNamespaceManager nsMgr = GetNameSpaceMgrFromXmlDoc(ipv4Doc);
 
             XmlNode ipNode = null;
 
@@ -330,16 +312,7 @@ namespace UnifiedIODotNET
 
             string retVal = string.Empty;
 
-            XmlElement elem = xmldoc.DocumentElement;
-            XmlNamespaceManager nsMgr = new XmlNamespaceManager(xmldoc.NameTable);
-            XmlAttributeCollection AttributeCol = elem.Attributes;
-            foreach (XmlAttribute currAttribute in AttributeCol)
-            {
-                if (currAttribute.Name != "xmlns")
-                {
-                    nsMgr.AddNamespace(currAttribute.LocalName, currAttribute.Value);
-                }
-            }
+            XmlNamespaceManager nsMgr = GetNameSpaceMgrFromXmlDoc(xmldoc);
             // This query runs outside the try block, so a document whose root does not declare io
             // throws to the caller.
             XmlNodeList xmlnodeList = xmldoc.SelectNodes("io:Adapters/io:Adapter", nsMgr);
