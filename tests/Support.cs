@@ -47,7 +47,7 @@ namespace Backend.Tests
 
         public static void WriteConfig(params string[] elementsAndValues)
         {
-            XDocument config = XDocument.Load(Path.Combine(Root, "002_IXVEVO", "ProxyServiceConfig.xml"));
+            XDocument config = XDocument.Load(Path.Combine(Root, "IXVEVO", "ProxyServiceConfig.xml"));
             for (int i = 0; i < elementsAndValues.Length; i += 2)
             {
                 XElement element = config.Root.Element(elementsAndValues[i]);
