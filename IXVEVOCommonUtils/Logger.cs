@@ -55,9 +55,9 @@ namespace IXVEVO.Common.Utils
         }
 
         /// <summary>
-        /// Level used when LogLevel is missing or holds unrecognized text; 1 is Error.
+        /// Level used when LogLevel is missing or holds unrecognized text.
         /// </summary>
-        int _LogLevel = 1;
+        int _LogLevel = (int)EnumLogSeverity.Error;
 
         private void IsLoggingEnabled()
         {
@@ -71,24 +71,23 @@ namespace IXVEVO.Common.Utils
             if (nodeList != null && nodeList.Count > 0)
             {
                 XmlNode xmlNode = (XmlNode)nodeList[0];
-                // Compared case-insensitively. The numbers chosen match the EnumLogSeverity
-                // values, and no text selects MustWrite (4).
+                // Compared case-insensitively; no text selects MustWrite.
                 string sValue = xmlNode.InnerXml.ToString();
                 if(string.Compare(sValue, "Error", true) == 0)
                 {
-                    _LogLevel = 1;
+                    _LogLevel = (int)EnumLogSeverity.Error;
                 }
                 else if (string.Compare(sValue, "Message", true) == 0)
                 {
-                    _LogLevel = 3;
+                    _LogLevel = (int)EnumLogSeverity.Message;
                 }
                 else if (string.Compare(sValue, "Warning", true) == 0)
                 {
-                    _LogLevel = 2;
+                    _LogLevel = (int)EnumLogSeverity.Warning;
                 }
                 else if (string.Compare(sValue, "All", true) == 0)
                 {
-                    _LogLevel = 5;
+                    _LogLevel = (int)EnumLogSeverity.All;
                 }
             }
            

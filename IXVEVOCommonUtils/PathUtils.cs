@@ -130,8 +130,7 @@ namespace IXVEVO.Common.Utils
             try
             {
                 string InstallDir = GetInstallDirectory();
-                string XML_FILENAME = @"$INSTALLDIR$\ProxyServiceConfig.xml";
-                string fileName = XML_FILENAME.Replace("$INSTALLDIR$", InstallDir);
+                string fileName = ConfigInfo.CONFIG_FILE.Replace("$INSTALLDIR$", InstallDir);
                 xmlDoc.Load(fileName);
                 XmlElement root = xmlDoc.DocumentElement;
                 XmlNodeList nodeList = root.SelectNodes("/ProxyServiceConfig/EnableHTTPS");
@@ -399,7 +398,7 @@ namespace IXVEVO.Common.Utils
                 catch (System.Net.Sockets.SocketException exp)
                 {
                     // Any other socket error code is rethrown and ends the search at this port.
-                    if (exp.ErrorCode == 10048 || exp.ErrorCode == 10013)
+                    if (exp.ErrorCode == (int)SocketError.AddressAlreadyInUse || exp.ErrorCode == (int)SocketError.AccessDenied)
                     {
                         soc.Close();
                         continue;
@@ -419,7 +418,7 @@ namespace IXVEVO.Common.Utils
             }
             // We could not find free port, 
             // Therefor rise socket exception to indicate.
-            throw new SocketException(10048);
+            throw new SocketException((int)SocketError.AddressAlreadyInUse);
         }
 
         #endregion

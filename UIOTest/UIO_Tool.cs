@@ -189,7 +189,7 @@ namespace UIOTest
                 httpResponse.GetStatusCode();
                 // Only status 200 produces feedback. Any other status code passes without a
                 // message.
-                if (httpResponse.GetStatusCode() == 200)
+                if (httpResponse.GetStatusCode() == (int)HttpStatusCode.OK)
                     MessageBox.Show("Successfully Set");
                 httpResponse.GetStatusCode();
             }            

@@ -167,9 +167,9 @@ namespace IXVEVO.Device.Proxy
             String protocol = PathUtils.GetProtocolValue();
             if (bForceHTTP)
             {
-                protocol = "http";
+                protocol = PathUtils.HTTP;
             }
-            if (protocol == "http")
+            if (protocol == PathUtils.HTTP)
             {
                 HttpTransportBindingElement httpTransport = new HttpTransportBindingElement();
                 // With automatic addressing, WCF writes the To and Action headers that the SOAP
@@ -178,7 +178,7 @@ namespace IXVEVO.Device.Proxy
                 httpTransport.KeepAliveEnabled = keepAliveEnabled;
                 binding = new CustomBinding(textEncode, httpTransport);
             }
-            else if (protocol == "https")
+            else if (protocol == PathUtils.HTTPS)
             {
                 HttpsTransportBindingElement httpsTransport = new HttpsTransportBindingElement();
                 httpsTransport.ManualAddressing = false;
@@ -205,14 +205,14 @@ namespace IXVEVO.Device.Proxy
             MessageEncodingBindingElement textEncode = new PoxMessageEncodingBindingElement();
 
             String protocol = PathUtils.GetProtocolValue();
-            if (protocol == "http")
+            if (protocol == PathUtils.HTTP)
             {
                 HttpTransportBindingElement httpTransport = new HttpTransportBindingElement();
                 httpTransport.ManualAddressing = true;
                 httpTransport.KeepAliveEnabled = keepAliveEnabled;
                 binding = new CustomBinding(textEncode, httpTransport);
             }
-            else if (protocol == "https")
+            else if (protocol == PathUtils.HTTPS)
             {
                 HttpsTransportBindingElement httpsTransport = new HttpsTransportBindingElement();
                 httpsTransport.ManualAddressing = true;
@@ -574,7 +574,7 @@ namespace IXVEVO.Device.Proxy
 
             // The WS-Transfer base is always http. $LOCALHOST$ is filled in by
             // PathUtils.GetExpandedPath, after $PORT$ has been replaced here.
-            string wstBase = @"http://$LOCALHOST$:$PORT$";
+            string wstBase = ConfigInfo.WSTRANSFER_ADDRESS;
             wstBase = wstBase.Replace("$PORT$", wstport.ToString());
             wstBase = PathUtils.GetExpandedPath(wstBase);
 
@@ -692,7 +692,7 @@ namespace IXVEVO.Device.Proxy
             // their GUID path.
             int wstport = ReadWSTransferPortInformationFromRegistry();
            
-            string wstBase = @"http://$LOCALHOST$:$PORT$";
+            string wstBase = ConfigInfo.WSTRANSFER_ADDRESS;
             wstBase = wstBase.Replace("$PORT$", wstport.ToString());
             wstBase = PathUtils.GetExpandedPath(wstBase);
 
@@ -822,7 +822,7 @@ namespace IXVEVO.Device.Proxy
                 _wjaHostIP = ReadWJAHostIPAddressFromRegistry();
                 _wjaDiscoveryPort = ReadDiscoveryPortInformationFromRegitry("WJADiscoveryPort");
                 _portNumber = ReadPortInformationFromRegistry();
-                this._baseAdress = PathUtils.GetExpandedPath(@"$PROTOCOL$://$LOCALHOST$:$PORT$");
+                this._baseAdress = PathUtils.GetExpandedPath(ConfigInfo.BASE_ADDRESS);
 
                 this._baseAdress = this._baseAdress.Replace("$PORT$", _portNumber.ToString());
                 //4 CREATE SERVICE INSTANCE -----------------------------------------------
@@ -1366,7 +1366,7 @@ namespace IXVEVO.Device.Proxy
                 {
                     // 10048 is WSAEADDRINUSE and 10013 is WSAEACCES. Both mean this port cannot be
                     // used, so the search moves on; any other socket error ends it.
-                    if (exp.ErrorCode == 10048 || exp.ErrorCode == 10013)        // address already in use
+                    if (exp.ErrorCode == (int)SocketError.AddressAlreadyInUse || exp.ErrorCode == (int)SocketError.AccessDenied)        // address already in use
                     {
                         newsock.Close();
                         continue;
@@ -1380,7 +1380,7 @@ namespace IXVEVO.Device.Proxy
                 }
             }
             // Reached only after every port from the start up to 65535 failed to bind.
-            throw new SocketException(10048);		// no free port
+            throw new SocketException((int)SocketError.AddressAlreadyInUse);		// no free port
         }
 
         /// <summary>
@@ -1932,12 +1932,12 @@ namespace IXVEVO.Device.Proxy
             if (smb == null)
             {
                 //Add MetadataBehavior
-                string httpBaseAddr = PathUtils.GetExpandedPath(@"$PROTOCOL$://$LOCALHOST$:$PORT$");
+                string httpBaseAddr = PathUtils.GetExpandedPath(ConfigInfo.BASE_ADDRESS);
                 httpBaseAddr = httpBaseAddr.Replace("$PORT$", _portNumber.ToString());
                 Uri baseMetadatAdd = new Uri(httpBaseAddr);
                 smb = new ServiceMetadataBehavior();
                 // Any protocol value other than "http" turns on HTTPS GET instead.
-                if (PathUtils.GetProtocolValue() == "http")
+                if (PathUtils.GetProtocolValue() == PathUtils.HTTP)
                 {
                     smb.HttpGetEnabled = true;
                     smb.HttpGetUrl = baseMetadatAdd;

@@ -683,7 +683,7 @@ namespace IXVEVO.Device.Proxy
             endpointReferenceType[0] = new WIA.EndpointReferenceType();
             endpointReferenceType[0].Address = new WIA.AttributedURI();
 
-            endpointReferenceType[0].Address.Value = PathUtils.GetExpandedPath("$PROTOCOL$://$LOCALHOST$:$PORT$") + "/" + deviceId + "/DevMgmt/DiscoveryTree.xml";
+            endpointReferenceType[0].Address.Value = PathUtils.GetExpandedPath(ConfigInfo.BASE_ADDRESS) + "/" + deviceId + "/DevMgmt/DiscoveryTree.xml";
             hostedServiceType.EndpointReference = endpointReferenceType;
 
             hostedServiceType.ServiceId = "http://www.hp.com/schemas/imaging/con/ledm/discoverytree/2007/07/01";

@@ -83,7 +83,7 @@ namespace IXVEVO.Device.Proxy
                 portName = printerObject["PortName"].ToString();
                 status = (UInt16)printerObject["PrinterStatus"];
 
-                if (portName.Contains("USB") && status == 3)
+                if (portName.Contains("USB") && status == (ushort)PrinterStatus.Idle)
                 {
 
                     var tPrinter = new Win32_Printer();
