@@ -70,9 +70,9 @@ namespace IXVEVO.Common.Utils
             nodeList = root.SelectNodes(XPATH_LOG_LEVEL);
             if (nodeList != null && nodeList.Count > 0)
             {
-                XmlNode xmlNode = (XmlNode)nodeList[0];
+                XmlNode xmlNode = nodeList[0];
                 // Compared case-insensitively; no text selects MustWrite.
-                string sValue = xmlNode.InnerXml.ToString();
+                string sValue = xmlNode.InnerXml;
                 if(string.Compare(sValue, "Error", true) == 0)
                 {
                     _LogLevel = (int)EnumLogSeverity.Error;

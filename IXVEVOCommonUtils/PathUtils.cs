@@ -87,8 +87,7 @@ namespace IXVEVO.Common.Utils
         /// <returns> Hostname </returns>
         public static string GetHostName()
         {
-            String theName = Dns.GetHostName();
-            return theName;
+            return Dns.GetHostName();
         }
 
         /// <summary>
@@ -99,7 +98,6 @@ namespace IXVEVO.Common.Utils
         {
             String strHostName = Dns.GetHostName();
             IPHostEntry ProxyHost = Dns.GetHostEntry(strHostName);
-            IPAddress[] addrsList = ProxyHost.AddressList;
             string strIP = string.Empty;
 
             // Keeps only the first IPv6 address, because the empty-string check stops later
@@ -136,7 +134,7 @@ namespace IXVEVO.Common.Utils
                 XmlNodeList nodeList = root.SelectNodes("/ProxyServiceConfig/EnableHTTPS");
                 if (nodeList != null && nodeList.Count > 0)
                 {
-                    XmlNode xmlNode = (XmlNode)nodeList[0];
+                    XmlNode xmlNode = nodeList[0];
                     // Only the text false, in any letter case, selects plain http; any other text
                     // keeps https. An empty element has no FirstChild and throws into the catch.
                     if (xmlNode.FirstChild.Value.ToUpper() == "FALSE")
@@ -196,8 +194,8 @@ namespace IXVEVO.Common.Utils
             XmlNodeList nodeList = root.SelectNodes("/ProxyServiceConfig/AssignedPort");
             if (nodeList != null && nodeList.Count > 0)
             {
-                XmlNode xmlNode = (XmlNode)nodeList[0];
-                assignedPort = xmlNode.FirstChild.Value.ToString();
+                XmlNode xmlNode = nodeList[0];
+                assignedPort = xmlNode.FirstChild.Value;
             }
             return assignedPort;
         }
@@ -229,9 +227,9 @@ namespace IXVEVO.Common.Utils
 				// under RegistryPath, then a newly found free port.
 				RegistryKey registryKey;
                 //Open Registry at Default registry path
-                XmlNode xmlNode = (XmlNode)nodeList[0];
+                XmlNode xmlNode = nodeList[0];
                 //Read key value Port and set it to Port variable
-                registryKey = Registry.LocalMachine.OpenSubKey(xmlNode.InnerText.ToString());
+                registryKey = Registry.LocalMachine.OpenSubKey(xmlNode.InnerText);
                   
                 // If we have default registry path in configuration file and
                 // there is no registry key with designated default registry path.
@@ -243,8 +241,8 @@ namespace IXVEVO.Common.Utils
                     // Fallback path, used only when the key at DefaultRegistryPath does not exist.
                     if (nodeList != null && nodeList.Count > 0)
                     {
-                        xmlNode = (XmlNode)nodeList[0];
-                        registryKey = Registry.LocalMachine.OpenSubKey(xmlNode.InnerText.ToString());
+                        xmlNode = nodeList[0];
+                        registryKey = Registry.LocalMachine.OpenSubKey(xmlNode.InnerText);
                         if(registryKey == null )
                         {
                             Console.WriteLine("No Port is assigned");
@@ -326,7 +324,7 @@ namespace IXVEVO.Common.Utils
                 XmlNodeList nodeList = root.SelectNodes("/ProxyServiceConfig/DefaultPort");
                 if (nodeList != null && nodeList.Count > 0)
                 {
-                    XmlNode xmlNode = (XmlNode)nodeList[0];
+                    XmlNode xmlNode = nodeList[0];
                     // For example, DefaultPort 8080 makes the loop below try 8080, 8081 and so on
                     // up to 65535.
                     portNumber = Convert.ToInt32(xmlNode.FirstChild.Value);

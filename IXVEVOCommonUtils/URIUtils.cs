@@ -16,15 +16,13 @@ namespace IXVEVO.Common.Utils
         /// </summary>
         public static UriTemplateMatch IsUriValid(Uri uri)
         {
-            UriTemplateMatch templateMatch = null;
             string Port = PathUtils.GetAssignedPort();
             Uri baseUri = new Uri(PathUtils.GetExpandedPath(ConfigInfo.BASE_ADDRESS).Replace("$PORT$", Port));
             UriTemplate uriTemplate = new UriTemplate(@"{guid}/{type}/*");
             // UriTemplate.Match returns null when the URI is not under the base address or lacks
             // two leading segments. For example, base/1234/Get/doc matches with guid 1234 and type
             // Get.
-            templateMatch = uriTemplate.Match(baseUri, uri);
-            return templateMatch;
+            return uriTemplate.Match(baseUri, uri);
         }
 
         /// <summary>
@@ -32,11 +30,9 @@ namespace IXVEVO.Common.Utils
         /// </summary>
         public static string GetDeviceGuid(UriTemplateMatch templateMatch)
         {
-            string guid = null;
             // Throws NullReferenceException when given the null result of a failed match.
             NameValueCollection boundCollection =  templateMatch.BoundVariables;
-            guid = boundCollection["guid"];
-            return guid;
+            return boundCollection["guid"];
         }
         
         public static string GetDeviceGuid(Uri uri)
@@ -47,10 +43,8 @@ namespace IXVEVO.Common.Utils
             // after the base yields its guid. A non-matching URI makes the next lookup throw.
             UriTemplateMatch templateMatch = uriTemplate.Match(baseUri, uri);
 
-            string guid = null;
             NameValueCollection boundCollection = templateMatch.BoundVariables;
-            guid = boundCollection["guid"];
-            return guid;
+            return boundCollection["guid"];
         }
 
         /// <summary>
@@ -58,11 +52,9 @@ namespace IXVEVO.Common.Utils
         /// </summary>
         public static string GetRequestedUri(UriTemplateMatch templateMatch)
         {
-            string requestedOperation = null;
             NameValueCollection boundCollection = templateMatch.BoundVariables;
             // The path after the type segment is the template's wildcard part.
-            requestedOperation = "/" + boundCollection["type"] + "/" + string.Join("/", templateMatch.WildcardPathSegments);
-            return requestedOperation;
+            return "/" + boundCollection["type"] + "/" + string.Join("/", templateMatch.WildcardPathSegments);
         }
 
         /// <summary>
@@ -70,9 +62,7 @@ namespace IXVEVO.Common.Utils
         /// </summary>
         public static Uri GetBaseUri(UriTemplateMatch templateMatch)
         {
-            Uri baseUri = null;
-            baseUri = templateMatch.BaseUri;
-            return baseUri;
+            return templateMatch.BaseUri;
         }
     }
 }

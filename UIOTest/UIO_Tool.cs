@@ -205,7 +205,6 @@ namespace UIOTest
         private void TestGetResponse(Address address)
         {
             // Sends GET requests and appends one line per request to c:\Temp\UIOLog.txt.
-            Dictionary<string,int > treeResponseDic =new Dictionary<string,int>();
             // Makes sure the folder and the log file exist before the writer below opens the file
             // in append mode.
             if(!Directory.Exists(@"c:\Temp"))
@@ -340,7 +339,7 @@ namespace UIOTest
             
             catch (Exception ex)
             {
-                MessageBox.Show(ex.Message.ToString());
+                MessageBox.Show(ex.Message);
 
             }
             return null;

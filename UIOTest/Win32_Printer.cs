@@ -55,9 +55,6 @@ namespace UIOTest
 
             foreach (ManagementObject printerObject in myPrinterList)
             {
-                PropertyDataCollection pdc =
-                    printerObject.Properties;
-
                 // The WMI Default property is read as a bool. The first printer where it is true
                 // is copied, and the loop stops.
                 if ((bool)printerObject["Default"])
@@ -96,9 +93,6 @@ namespace UIOTest
             string PortName=String.Empty;
             foreach (ManagementObject printerObject in myPrinterList)
             {
-                PropertyDataCollection pdc =
-                    printerObject.Properties;
-
                 // This is a case-sensitive substring test. A port such as "USB001" is kept, while
                 // "LPT1:" is skipped.
                 PortName = printerObject["PortName"].ToString();

@@ -236,7 +236,7 @@ namespace IXVEVO.Device.Proxy
 
             foreach (char oneChar in serialNumber)
             {
-                index = (int)oneChar;
+                index = oneChar;
                 // A dash goes in when the string reaches exactly 8, 13 or 18 characters, which
                 // gives an 8-4-4-4 grouping. Characters above 0xFF give more than two digits and
                 // can step past these lengths.
@@ -1017,7 +1017,7 @@ namespace IXVEVO.Device.Proxy
                 XmlNode node = nList[0];
                 // InnerXml is compared with no trimming, so whitespace around "true" makes this
                 // false.
-                if (node.InnerXml.ToString() == "true")
+                if (node.InnerXml == "true")
                 {
                     ret = true;
                 }
@@ -1044,7 +1044,7 @@ namespace IXVEVO.Device.Proxy
                 XmlNode node = nList[0];
                 // Opened read-only; a null key means the path does not exist, which sends the
                 // lookup on to the RegistryPath fallback.
-                RegistryKey key = Registry.LocalMachine.OpenSubKey(node.InnerText.ToString());
+                RegistryKey key = Registry.LocalMachine.OpenSubKey(node.InnerText);
                 if (key != null)
                 {
                     //Try to read default value if present in Registry
@@ -1067,7 +1067,7 @@ namespace IXVEVO.Device.Proxy
                     if ((nList != null) && (nList.Count > 0))
                     {
                         node = nList[0];
-                        key = Registry.LocalMachine.OpenSubKey(node.InnerText.ToString());
+                        key = Registry.LocalMachine.OpenSubKey(node.InnerText);
                         if (key != null)
                         {
                             //Try to read default value if present in Registry
@@ -1117,14 +1117,14 @@ namespace IXVEVO.Device.Proxy
                 XmlNode node = nList[0];
                 // A null key triggers the RegistryPath fallback below; an existing key without
                 // "Port" goes straight to the free-port search.
-                RegistryKey key = Registry.LocalMachine.OpenSubKey(node.InnerText.ToString());
+                RegistryKey key = Registry.LocalMachine.OpenSubKey(node.InnerText);
                 if (key == null)
                 {
                     nList = root.SelectNodes("/ProxyServiceConfig/RegistryPath");
                     if ((nList != null) && (nList.Count > 0))
                     {
                         node = nList[0];
-                        key = Registry.LocalMachine.OpenSubKey(node.InnerText.ToString());
+                        key = Registry.LocalMachine.OpenSubKey(node.InnerText);
                         if (key == null)
                         {
                             Console.WriteLine(" No Port information present in the registry at location: " + key+" Hence calling FindPort()");
@@ -1196,14 +1196,14 @@ namespace IXVEVO.Device.Proxy
             if ((nList != null) && (nList.Count > 0))
             {
                 XmlNode node = nList[0];
-                RegistryKey key = Registry.LocalMachine.OpenSubKey(node.InnerText.ToString());
+                RegistryKey key = Registry.LocalMachine.OpenSubKey(node.InnerText);
                 if (key == null)
                 {
                     nList = root.SelectNodes("/ProxyServiceConfig/RegistryPath");
                     if ((nList != null) && (nList.Count > 0))
                     {
                         node = nList[0];
-                        key = Registry.LocalMachine.OpenSubKey(node.InnerText.ToString());
+                        key = Registry.LocalMachine.OpenSubKey(node.InnerText);
                         if (key == null)
                         {
                             Console.WriteLine(" No WSTransferPort information present in the registry at location: " + key + " Hence calling FindPort()");
@@ -1270,11 +1270,9 @@ namespace IXVEVO.Device.Proxy
             try
             {
                 String InstallDir = PathUtils.GetInstallDirectory();
-                String configFileName = ConfigInfo.CONFIG_FILE;
                 // The install directory is replaced directly here instead of through
                 // GetExpandedPath, so only $INSTALLDIR$ is expanded in the config path.
-                String replacedConfigFileName = configFileName.Replace("$INSTALLDIR$", InstallDir);
-                configFileName = replacedConfigFileName;
+                String configFileName = ConfigInfo.CONFIG_FILE.Replace("$INSTALLDIR$", InstallDir);
                 doc.Load(configFileName);
 
                 XmlElement root = doc.DocumentElement;
@@ -1350,9 +1348,7 @@ namespace IXVEVO.Device.Proxy
                         //Save the Configuration file with port information
 
                         String InstallDir = PathUtils.GetInstallDirectory();
-                        String configFileName = ConfigInfo.CONFIG_FILE;
-                        String replacedConfigFileName = configFileName.Replace("$INSTALLDIR$", InstallDir);
-                        configFileName = replacedConfigFileName;
+                        String configFileName = ConfigInfo.CONFIG_FILE.Replace("$INSTALLDIR$", InstallDir);
                         doc.Save(configFileName);
                     }
                     return (nValue);
@@ -1469,10 +1465,10 @@ namespace IXVEVO.Device.Proxy
                 return null;
             }
             XElement customXMLDataElem = null;
-            XNamespace wsdXNS = (XNamespace)"http://www.hp.com/schemas/imaging/con/discovery/2006/09/19";
-            XNamespace epDictXNS = (XNamespace)"http://www.hp.com/schemas/imaging/con/dictionaries/1.0";
-            XNamespace pwgSMNS = (XNamespace)"http://www.hp.com/schemas/imaging/con/pwg/sm/1.0";
-            XNamespace xsdXNS = (XNamespace)"http://www.w3.org/2001/XMLSchema";
+            XNamespace wsdXNS = "http://www.hp.com/schemas/imaging/con/discovery/2006/09/19";
+            XNamespace epDictXNS = "http://www.hp.com/schemas/imaging/con/dictionaries/1.0";
+            XNamespace pwgSMNS = "http://www.hp.com/schemas/imaging/con/pwg/sm/1.0";
+            XNamespace xsdXNS = "http://www.w3.org/2001/XMLSchema";
 
             XElement node1 = null;
             XElement node2 = null;
@@ -1604,7 +1600,6 @@ namespace IXVEVO.Device.Proxy
                 udpEndpoint.TransportSettings.TimeToLive = 64;
                 this._serviceHost.AddServiceEndpoint(udpEndpoint);
             }
-            ServiceDiscoveryBehavior serviceDiscoveryBehavior = new ServiceDiscoveryBehavior();
         }
 
         /// <summary>
@@ -1648,14 +1643,14 @@ namespace IXVEVO.Device.Proxy
             {
                 XmlNode node = nList[0];
                 // A value that is present but not numeric throws to the caller.
-                RegistryKey key = Registry.LocalMachine.OpenSubKey(node.InnerText.ToString());
+                RegistryKey key = Registry.LocalMachine.OpenSubKey(node.InnerText);
                 if (key == null)
                 {
                     nList = root.SelectNodes("/ProxyServiceConfig/RegistryPath");
                     if ((nList != null) && (nList.Count > 0))
                     {
                         node = nList[0];
-                        key = Registry.LocalMachine.OpenSubKey(node.InnerText.ToString());
+                        key = Registry.LocalMachine.OpenSubKey(node.InnerText);
                         if (key == null)
                         {
                             Console.WriteLine(" No Discovery Port information present in the registry at location: " + key + " Hence returning 27893");
@@ -1876,9 +1871,7 @@ namespace IXVEVO.Device.Proxy
                 matchDoc.XmlResolver = null;
 
                 String InstallDir = PathUtils.GetInstallDirectory();
-                String probTemplate = ConfigInfo.PROBE_MATCH_TEMPLATE;
-                String replprobTemplate = probTemplate.Replace("$INSTALLDIR$", InstallDir);
-                probTemplate = replprobTemplate;
+                String probTemplate = ConfigInfo.PROBE_MATCH_TEMPLATE.Replace("$INSTALLDIR$", InstallDir);
                 // The template path has only $INSTALLDIR$ expanded.
                 matchDoc.Load(probTemplate);
 
@@ -1916,10 +1909,8 @@ namespace IXVEVO.Device.Proxy
         /// </summary>
         private static byte[] ConvertStingToByteArray(String theInputString)
         {
-            byte[] theByteArray = null;
             UTF8Encoding utf8Encoding = new UTF8Encoding();
-            theByteArray = utf8Encoding.GetBytes(theInputString);
-            return theByteArray;
+            return utf8Encoding.GetBytes(theInputString);
         }
 
         /// <summary>

@@ -639,7 +639,6 @@ namespace IXVEVO.Device.Proxy
         public WIA.Metadata GetDeviceMetadata(DeviceInfo deviceInfo, string deviceId)
         {
             WIA.Metadata metadata = new WIA.Metadata();
-            metadata.MetadataSection = new WIA.MetadataSection[3];
             metadata.MetadataSection = GetMetadataSectionList(deviceInfo,deviceId);
 
             return metadata;
@@ -648,10 +647,6 @@ namespace IXVEVO.Device.Proxy
         public WIA.MetadataSection[] GetMetadataSectionList(DeviceInfo device, string deviceId)
         {
             WIA.MetadataSection[] matadataSectionArray = new WIA.MetadataSection[3];
-
-            matadataSectionArray[0] = new WIA.MetadataSection();
-            matadataSectionArray[1] = new WIA.MetadataSection();
-            matadataSectionArray[2] = new WIA.MetadataSection();
 
             matadataSectionArray[0] = GetThisDeviceMetadata(device);
 

@@ -148,12 +148,7 @@ namespace IXVEVO.Web.Services
         public DeviceInfo GetDeviceInfo(String devGuid)
         {
             // Returns null when no GUID matches case-insensitively.
-            DeviceInfo deviceInfo = _deviceInfoCollection.GetDeviceInfo(devGuid);
-            if (deviceInfo != null)
-            {
-                return deviceInfo;
-            }
-            return null;
+            return _deviceInfoCollection.GetDeviceInfo(devGuid);
         }
 
 
