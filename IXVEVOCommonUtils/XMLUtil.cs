@@ -71,16 +71,16 @@ namespace IXVEVO.Common.Utils
             {
                 System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
 
-                using (Stream b = new MemoryStream())
+                using (Stream buffer = new MemoryStream())
                 {
                     // Serializes through an XmlWriter into memory, rewinds and reloads the bytes
                     // as a document. The returned element is the serialized root, named after the
                     // type unless attributes on the type say otherwise.
-                    System.Xml.XmlWriter c = System.Xml.XmlWriter.Create(b);
-                    System.Xml.Serialization.XmlSerializer d = new System.Xml.Serialization.XmlSerializer(resource.GetType());
-                    d.Serialize(c, resource, NameSpace);
-                    b.Position = 0;
-                    doc.Load(b);
+                    System.Xml.XmlWriter writer = System.Xml.XmlWriter.Create(buffer);
+                    System.Xml.Serialization.XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer(resource.GetType());
+                    serializer.Serialize(writer, resource, NameSpace);
+                    buffer.Position = 0;
+                    doc.Load(buffer);
                 }
 
                 return doc.DocumentElement;

@@ -217,19 +217,19 @@ namespace IXVEVO.Device.Proxy
             string micValue = null;
 
             int beginIdx    = -1;
-            int lengthIdx   = -1;
+            int beginMCVIdx = -1;
             int endMCVIdx   = -1;
             int micValueLen = -1;
             
             if (!string.IsNullOrEmpty(deviceID))
             {
                 beginIdx  = deviceID.IndexOf("MCT:");
-                lengthIdx = deviceID.IndexOf("MCV:");
+                beginMCVIdx = deviceID.IndexOf("MCV:");
                 // The copy runs from "MCT:" up to seven characters past the start of "MCV:". For
                 // example, in "MCT:AB;MCL:CD;MCV:3.0;" MCV: starts at 14, so the end is 21 and the
                 // copy is "MCT:AB;MCL:CD;MCV:3.0". Without "MCV:", or when the string ends
                 // sooner, the copy runs to the end of the string.
-                endMCVIdx = (lengthIdx == -1) ? deviceID.Length : Math.Min(lengthIdx + 7, deviceID.Length);
+                endMCVIdx = (beginMCVIdx == -1) ? deviceID.Length : Math.Min(beginMCVIdx + 7, deviceID.Length);
 
                 // Extract the MIC Identifier string
                 if (beginIdx != -1)

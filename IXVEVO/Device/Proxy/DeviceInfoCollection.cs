@@ -68,7 +68,7 @@ namespace IXVEVO.Device.Proxy
             _guidToSearch = devGuid;
             // Returns null when nothing matches. The comparison is case-insensitive, so "abc"
             // finds "ABC".
-            return _deviceInfoList.Find(FindbyAssemblyPathPredicate);
+            return _deviceInfoList.Find(FindByGuidPredicate);
         }
 
         /// <summary>
@@ -93,7 +93,7 @@ namespace IXVEVO.Device.Proxy
         /// </summary>
         /// <param name="deviceInfo">device info object</param>
         /// <returns>true if matches devguid</returns>
-        private static bool FindbyAssemblyPathPredicate(DeviceInfo deviceInfo)
+        private static bool FindByGuidPredicate(DeviceInfo deviceInfo)
         {
             // A null search value throws here, so a lookup by a null GUID fails instead of
             // returning null.

@@ -232,11 +232,11 @@ namespace IXVEVO.Device.Proxy
         public static string GetUUID(string serialNumber, string hardwareMacAddress)
         {
             string uuid = "";
-            int index;
+            int charCode;
 
             foreach (char oneChar in serialNumber)
             {
-                index = oneChar;
+                charCode = oneChar;
                 // A dash goes in when the string reaches exactly 8, 13 or 18 characters, which
                 // gives an 8-4-4-4 grouping. Characters above 0xFF give more than two digits and
                 // can step past these lengths.
@@ -247,7 +247,7 @@ namespace IXVEVO.Device.Proxy
 
                 // ToString and ToUInt32 round-trip the integer code point, and {0:x2} prints it in
                 // at least two lowercase hex digits, which ToUpper changes later.
-                uuid = uuid + String.Format("{0:x2}", Convert.ToUInt32(index.ToString()));
+                uuid = uuid + String.Format("{0:x2}", Convert.ToUInt32(charCode.ToString()));
             }
 
             // The MAC is appended after a dash with no length check, so the result length depends
@@ -564,7 +564,7 @@ namespace IXVEVO.Device.Proxy
                 Console.WriteLine("Did not create any fake USB device");
                 return;
             }
-            string strTransfer = String.Empty;
+            string restAddress = String.Empty;
 
             Uri baseAddress = new Uri(this._baseAdress);
 
@@ -588,17 +588,17 @@ namespace IXVEVO.Device.Proxy
                     if(USBDevice!=string.Empty)
                     {
                     string endpoint = "GUID_" + USBDevice;
-                    strTransfer = _baseAdress + "/" + endpoint;
+                    restAddress = _baseAdress + "/" + endpoint;
                     string wstEndpoint = wstBase + "/" + endpoint;
 
-                    Console.WriteLine("Hosting endpoint at " + strTransfer);
+                    Console.WriteLine("Hosting endpoint at " + restAddress);
 
                     // Every REST endpoint gets the plain-XML binding and the
                     // ConsoleMessageTracing behavior. A binding of its own for each, for Mono: it
                     // puts endpoints that share a binding instance into one channel dispatcher.
                     ServiceEndpoint serviceEndpoint = _serviceHost.AddServiceEndpoint(typeof(IXVEVO.Devices.IRestfulService),
                                                                     CreatePoxBinding(true),
-                                                                    strTransfer);
+                                                                    restAddress);
 
                     serviceEndpoint.Behaviors.Add(new ConsoleMessageTracing());
 
@@ -684,7 +684,7 @@ namespace IXVEVO.Device.Proxy
                 return;
             }
 
-            string strTransfer = String.Empty;
+            string restAddress = String.Empty;
 
             Uri baseAddress = new Uri(this._baseAdress);
 
@@ -720,16 +720,16 @@ namespace IXVEVO.Device.Proxy
                         _deviceInfoCollection.AddItem(deviceInfo);
                         string endpoint = deviceInfo.GUID;
 
-                        strTransfer = _baseAdress + "/" + endpoint;
+                        restAddress = _baseAdress + "/" + endpoint;
                         string wstEndpoint = wstBase + "/" + endpoint;
 
-                        Console.WriteLine("Hosting endpoint at " + strTransfer);
+                        Console.WriteLine("Hosting endpoint at " + restAddress);
 
                         // A binding of its own for each REST endpoint, for Mono: it puts endpoints
                         // that share a binding instance into one channel dispatcher.
                         ServiceEndpoint serviceEndpoint = _serviceHost.AddServiceEndpoint(typeof(IXVEVO.Devices.IRestfulService),
                                                                         CreatePoxBinding(true),
-                                                                        strTransfer);
+                                                                        restAddress);
 
                         serviceEndpoint.Behaviors.Add(new ConsoleMessageTracing());
 
@@ -943,9 +943,9 @@ namespace IXVEVO.Device.Proxy
         {
             // Set to each embedded object property of the event, such as TargetInstance, whose
             // properties are then examined.
-            ManagementBaseObject currentObject = null;
+            ManagementBaseObject embeddedObject = null;
             // The event object itself; its class name tells creation from deletion.
-            ManagementBaseObject previousObject = e.NewEvent;
+            ManagementBaseObject eventObject = e.NewEvent;
 
              _logger.WriteLine("Inside USBEventArrived()...", EnumLogSeverity.INFORM);
 
@@ -957,12 +957,12 @@ namespace IXVEVO.Device.Proxy
                 // Only properties that hold an embedded WMI object are inspected; the Dependent
                 // property of the link object is a reference path string naming the attached
                 // device.
-                if ((currentObject = prop.Value as ManagementBaseObject) != null)
+                if ((embeddedObject = prop.Value as ManagementBaseObject) != null)
                 {
-                    foreach (PropertyData currentProp in currentObject.Properties)
+                    foreach (PropertyData currentProp in embeddedObject.Properties)
                     {
                         // Device Connected
-                        if (previousObject.ClassPath.ClassName == "__InstanceCreationEvent" &&
+                        if (eventObject.ClassPath.ClassName == "__InstanceCreationEvent" &&
                             CMP_WaitNoPendingInstallEvents(5000) == WAIT_OBJECT_0) //kept 5 seconds only so that the split process can be completed
                         {
                             // Windows 7 bug between USBPRINT device enumeration and Port Monitor Registration
@@ -988,7 +988,7 @@ namespace IXVEVO.Device.Proxy
                         if (currentProp.Name == "Dependent" &&
                             currentProp.Value.ToString().Contains("DeviceID=\"USBPRINT")&&
                             !(currentProp.Value.ToString().Contains("FAX")) &&
-                            previousObject.ClassPath.ClassName == "__InstanceDeletionEvent")
+                            eventObject.ClassPath.ClassName == "__InstanceDeletionEvent")
                         {
                             _logger.WriteLine("Calling RestartProxy()  as a USB device has been removed from the Proxy Host", EnumLogSeverity.INFORM);
                             Console.WriteLine("Calling RestartProxy()  as a USB device has been removed from the Proxy Host");
@@ -1390,7 +1390,7 @@ namespace IXVEVO.Device.Proxy
             _NCB Ncb = new _NCB();
             _ADAPTER_STATUS adapterStatus = new _ADAPTER_STATUS();
             _LANA_ENUM lanaEnum = new _LANA_ENUM();
-            Int32 uRetCode;
+            Int32 byteIndex;
             Byte bRet;
             IntPtr ptrAdpterStatus;
             ASTAT adapter = new ASTAT();
@@ -1447,8 +1447,8 @@ namespace IXVEVO.Device.Proxy
 
             // Formats the first six bytes of the adapter address as lowercase hex with colons, for
             // example "00:1a:2b:3c:4d:5e" once the trailing colon is trimmed.
-            for (uRetCode = 0; uRetCode < 6; uRetCode++)
-                macAddress.AppendFormat("{0:x2}:", adapter.adapt.adapter_address[uRetCode]);
+            for (byteIndex = 0; byteIndex < 6; byteIndex++)
+                macAddress.AppendFormat("{0:x2}:", adapter.adapt.adapter_address[byteIndex]);
 
             Marshal.FreeHGlobal(ptrAdpterStatus);
             String macAdd = macAddress.ToString().TrimEnd(':');
@@ -1464,32 +1464,18 @@ namespace IXVEVO.Device.Proxy
             {
                 return null;
             }
-            XElement customXMLDataElem = null;
             XNamespace wsdXNS = "http://www.hp.com/schemas/imaging/con/discovery/2006/09/19";
             XNamespace epDictXNS = "http://www.hp.com/schemas/imaging/con/dictionaries/1.0";
             XNamespace pwgSMNS = "http://www.hp.com/schemas/imaging/con/pwg/sm/1.0";
             XNamespace xsdXNS = "http://www.w3.org/2001/XMLSchema";
 
-            XElement node1 = null;
-            XElement node2 = null;
-            XElement node4 = null;
-            XElement node5 = null;
-            XElement node6 = null;
-            XElement node8 = null;
-            XElement node9 = null;
-            XElement node10 = null;
-            XElement node11 = null;
-            XElement node12 = null;
-            XElement node13 = null;
-            XElement node14 = null;
-                        
             string ipAdress = PathUtils.GetHostIPV4AddressAsString();
             // May be "EXIT" when NetBIOS fails; that text then goes into HardwareAddress
             // unchanged.
             String mac = GetMACAddress(ipAdress);
-            node1 = new XElement(epDictXNS + "HardwareAddress", mac);
-            node2 = new XElement(epDictXNS + "UUID", "urn:uuid:" + deviceInfo.GUID);
-            node4 = new XElement(epDictXNS + "IPv4Address", ipAdress);
+            XElement hardwareAddressNode = new XElement(epDictXNS + "HardwareAddress", mac);
+            XElement uuidNode = new XElement(epDictXNS + "UUID", "urn:uuid:" + deviceInfo.GUID);
+            XElement ipv4AddressNode = new XElement(epDictXNS + "IPv4Address", ipAdress);
             //Not Required currently for Foundation as Foundation uses IPv4
             String ipv6Address=PathUtils.GetHostIPV6Address();
             // "NA" stands in when the host has no IPv6 address, so the nested element is never
@@ -1498,33 +1484,33 @@ namespace IXVEVO.Device.Proxy
             {
                 ipv6Address="NA";
             }
-            node5 = new XElement(epDictXNS + "IPv6Address",
+            XElement ipv6AddressNode = new XElement(epDictXNS + "IPv6Address",
                             new XElement(epDictXNS + "IPv6Address",ipv6Address));
-            node6 = new XElement(epDictXNS + "Hostname", PathUtils.GetHostName());
+            XElement hostnameNode = new XElement(epDictXNS + "Hostname", PathUtils.GetHostName());
             // Semicolon-separated key:value device ID in the style of IEEE 1284, with the make and
             // model used for both MDL and DES.
             string deviceID = "MFG:IXVEVO;MDL:" + deviceInfo.MakeAndModel + ";DES:" + deviceInfo.MakeAndModel;
-            node8 = new XElement(pwgSMNS + "DeviceId", deviceID);
-            node9 = new XElement(epDictXNS + "DeviceProxied", "true");
-            node10 = new XElement(pwgSMNS + "SerialNumber", deviceInfo.SerialNumber);
-            node11 = new XElement(pwgSMNS + "AdapterType", "Ethernet");
+            XElement deviceIdNode = new XElement(pwgSMNS + "DeviceId", deviceID);
+            XElement deviceProxiedNode = new XElement(epDictXNS + "DeviceProxied", "true");
+            XElement serialNumberNode = new XElement(pwgSMNS + "SerialNumber", deviceInfo.SerialNumber);
+            XElement adapterTypeNode = new XElement(pwgSMNS + "AdapterType", "Ethernet");
             // Drops the first five characters of the USB ID and parses the rest as the position;
             // for example "USB001" gives 1. A non-numeric remainder throws to the caller.
             int nDevice = Convert.ToInt32(deviceInfo.USBID.Remove(0, 5));
-            node12 = new XElement(epDictXNS + "Position", nDevice);
+            XElement positionNode = new XElement(epDictXNS + "Position", nDevice);
             // Firmware version is placed under Version/Date.
-            node13 = new XElement(epDictXNS + "DeviceIdentification",
+            XElement deviceIdentificationNode = new XElement(epDictXNS + "DeviceIdentification",
                                                                         new XElement(epDictXNS + "MakeAndModel", deviceInfo.MakeAndModel),
                                                                         new XElement(epDictXNS + "MakeAndModelBase", deviceInfo.MakeAndModelBase),
                                                                         new XElement(epDictXNS + "Version", new XElement(epDictXNS + "Date", deviceInfo.FirmwareVersion)));
-            node14 = new XElement(epDictXNS + "ManageabilityContractID", deviceInfo.MCID);
+            XElement manageabilityContractIdNode = new XElement(epDictXNS + "ManageabilityContractID", deviceInfo.MCID);
 
             // Child order in the VendorExtension element is fixed by this call; probe replies copy
             // its inner markup as it is.
-            customXMLDataElem = new XElement(wsdXNS + "VendorExtension", node1, node2, node4,
-                                                                            node5, node6, node8,
-                                                                            node9, node10, node11,
-                                                                            node12, node13, node14);
+            XElement customXMLDataElem = new XElement(wsdXNS + "VendorExtension", hardwareAddressNode, uuidNode, ipv4AddressNode,
+                                                                            ipv6AddressNode, hostnameNode, deviceIdNode,
+                                                                            deviceProxiedNode, serialNumberNode, adapterTypeNode,
+                                                                            positionNode, deviceIdentificationNode, manageabilityContractIdNode);
            
             return customXMLDataElem;
         }

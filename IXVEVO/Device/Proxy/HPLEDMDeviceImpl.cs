@@ -113,16 +113,16 @@ namespace IXVEVO.Device.Proxy
                     }
                     else
                     {
-                        using (HTTPRequest hTPRequest = address.CreateHTTPRequest())
+                        using (HTTPRequest hTTPRequest = address.CreateHTTPRequest())
                         {
-                            if (hTPRequest != null)
+                            if (hTTPRequest != null)
                             {
                                 try
                                 {
-                                    hTPRequest.SetMethod("GET");
+                                    hTTPRequest.SetMethod("GET");
 
-                                    hTPRequest.SetUserName(userName);
-                                    hTPRequest.SetPassword(passWord);
+                                    hTTPRequest.SetUserName(userName);
+                                    hTTPRequest.SetPassword(passWord);
 
                                     if (pathParameter.Contains("Firmware"))
                                     {
@@ -130,10 +130,10 @@ namespace IXVEVO.Device.Proxy
                                     }
                                     else
                                     {
-                                        hTPRequest.SetURI(pathParameter);
+                                        hTTPRequest.SetURI(pathParameter);
                                         _logger.WriteLine("Calling UIO for" + pathParameter, EnumLogSeverity.Verbose);
 
-                                        using (httpResponse = hTPRequest.GetResponse())
+                                        using (httpResponse = hTTPRequest.GetResponse())
                                         {
                                             if (httpResponse != null)
                                             {
@@ -659,16 +659,16 @@ namespace IXVEVO.Device.Proxy
 
         private WIA.MetadataSection GetHostedServiceMetadata(string deviceId)
         {
-            WIA.MetadataSection Message = new WIA.MetadataSection();
-            Message.Dialect = "http://schemas.xmlsoap.org/ws/2006/02/devprof/Relationship";
+            WIA.MetadataSection metadataSection = new WIA.MetadataSection();
+            metadataSection.Dialect = "http://schemas.xmlsoap.org/ws/2006/02/devprof/Relationship";
             WIA.Relationship hostedServices = new WIA.Relationship();
             hostedServices.Type = "http://schemas.xmlsoap.org/ws/2006/02/devprof/host";
             hostedServices.Any = new XmlElement[1];
             hostedServices.Any[0] = GetHostedServices(deviceId);
 
             XmlSerializerNamespaces xmlSerializerNamespace = GetWSDPxmlSerializerNamespace();
-            Message.Item = XMLUtil.Serialize(hostedServices, xmlSerializerNamespace);
-            return Message;
+            metadataSection.Item = XMLUtil.Serialize(hostedServices, xmlSerializerNamespace);
+            return metadataSection;
         }
 
         private XmlElement GetHostedServices(string deviceId)
@@ -712,23 +712,23 @@ namespace IXVEVO.Device.Proxy
 
         private WIA.MetadataSection GetThisModelMetadata(DeviceInfo device)
         {
-            WIA.MetadataSection Message = new WIA.MetadataSection();
-            Message.Dialect = "http://schemas.xmlsoap.org/ws/2006/02/devprof/ThisModel";
+            WIA.MetadataSection metadataSection = new WIA.MetadataSection();
+            metadataSection.Dialect = "http://schemas.xmlsoap.org/ws/2006/02/devprof/ThisModel";
 
             XmlSerializerNamespaces xmlSerializerNamespace = GetWSDPxmlSerializerNamespace();
-            Message.Item = XMLUtil.Serialize(GetThisModelInfo(device), xmlSerializerNamespace);
-            return Message;
+            metadataSection.Item = XMLUtil.Serialize(GetThisModelInfo(device), xmlSerializerNamespace);
+            return metadataSection;
 
         }
 
         private WIA.MetadataSection GetThisDeviceMetadata(DeviceInfo device)
         {
-            WIA.MetadataSection Message = new WIA.MetadataSection();
-            Message.Dialect = "http://schemas.xmlsoap.org/ws/2006/02/devprof/ThisDevice";
+            WIA.MetadataSection metadataSection = new WIA.MetadataSection();
+            metadataSection.Dialect = "http://schemas.xmlsoap.org/ws/2006/02/devprof/ThisDevice";
 
             XmlSerializerNamespaces xmlSerializerNamespace = GetWSDPxmlSerializerNamespace();
-            Message.Item = XMLUtil.Serialize(GetThisDeviceInfo(device), xmlSerializerNamespace);
-            return Message;
+            metadataSection.Item = XMLUtil.Serialize(GetThisDeviceInfo(device), xmlSerializerNamespace);
+            return metadataSection;
             
         }
 
@@ -807,8 +807,8 @@ namespace IXVEVO.Device.Proxy
         private string GetModelNumber(DeviceInfo device)
         {
             string ModelNumber= device.MakeAndModel;
-            string[] deviceInfo = ModelNumber.Split(' ');
-            ModelNumber = deviceInfo[deviceInfo.Length - 1];
+            string[] modelWords = ModelNumber.Split(' ');
+            ModelNumber = modelWords[modelWords.Length - 1];
             return ModelNumber;
         }
 
