@@ -825,7 +825,6 @@ namespace IXVEVO.Device.Proxy
                 this._baseAdress = PathUtils.GetExpandedPath(ConfigInfo.BASE_ADDRESS);
 
                 this._baseAdress = this._baseAdress.Replace("$PORT$", _portNumber.ToString());
-                //4 CREATE SERVICE INSTANCE -----------------------------------------------
                 _serviceHost = new ServiceHost(typeof(IXVEVO.Device.Proxy.HPLEDMDeviceImpl));
 
                 // Stored for the address-change handler to compare against.
@@ -886,7 +885,6 @@ namespace IXVEVO.Device.Proxy
                     endpoints.Remove(transferEndpoint);
                     endpoints.Insert(0, transferEndpoint);
                 }
-                //5 OPEN SERVICE INSTANCE -------------------------------------------------
                 _serviceHost.Open();
                 // Mono ignores AddressFilterMode.Any, so each endpoint also takes the requests for
                 // the addresses below its own.
@@ -1928,7 +1926,6 @@ namespace IXVEVO.Device.Proxy
             }
         }
 
-        //STOP SERVICE -------------------------------------------------------
         public void StopProxy()
         {
             // Closes the host if it was opened, closes the static probe socket, and stops the WMI
